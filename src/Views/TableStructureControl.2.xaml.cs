@@ -1,0 +1,817 @@
+namespace WritingHelper.Views
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.Runtime.Remoting.Messaging;
+	using System.Windows;
+	using System.Windows.Controls;
+	using System.Windows.Documents;
+	using System.Windows.Input;
+	using System.Windows.Threading;
+	using WritingHelper.Models;
+
+	/// <summary>
+	/// Interaction logic for TableStructureControl.xaml
+	/// </summary>
+	public partial class TableStructureControl : UserControl
+	{
+		/// <summary>
+		/// Removes adorners named adornerName from every tracked row layer, or all of them when
+		/// adornerName is "". A row and its layer share an index, so both lists are pruned together
+		/// at the same positions.
+		/// </summary>
+		public void removeRowAdorners(string adornerName)
+		{
+			for (int i = 0; i < AdornerLayers_Rows.Count; i++)
+			{
+				AdornerLayer layer = AdornerLayers_Rows[i];
+				for (int j = 0; j < AdornedItems_Rows.Count; j++)
+				{
+					FrameworkElement row = AdornedItems_Rows[j];
+					Adorner[] adorners = layer.GetAdorners(row);
+					if (adorners != null)
+					{
+						Adorner[] array = adorners;
+						foreach (Adorner adorner in array)
+						{
+							if (adornerName == "")
+							{
+								layer.Remove(adorner);
+							}
+							else if (adorner.Name == adornerName)
+							{
+								layer.Remove(adorner);
+							}
+							// The drag ghost lives on its own layer, so it is dropped whenever
+							// ghosts or everything are being cleared, even if no row adorner
+							// matched the name.
+							if ((adornerName == "rowGhostAdorner" || adornerName == "") && dragRowAdorner != null)
+							{
+								dragRowAdorner_Layer.Remove(dragRowAdorner);
+								dragRowAdorner = null;
+								dragRowAdorner_Layer = null;
+							}
+						}
+						// Re-reads the layer after removal: a null result means the row has no
+						// adorners left, so it stops being tracked.
+						adorners = layer.GetAdorners(row);
+						if (adorners == null)
+						{
+							// Removing entries here shrinks both lists while the loops run over
+							// them, so the entry that slides into index i or j is not visited on
+							// this pass.
+							AdornerLayers_Rows.RemoveAt(i);
+							AdornedItems_Rows.RemoveAt(j);
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Polls the keyboard on every drag event, because drag-and-drop does not raise key events
+		/// to this control. copy follows Ctrl and delete follows Delete or Backspace.
+		/// </summary>
+		public void handleKeys()
+		{
+			if (Keyboard.IsKeyDown(Key.LeftCtrl))
+			{
+				copy = true;
+				lastPressedCopy = Key.LeftCtrl;
+			}
+			// A key's release only clears the flag when that key was the last one pressed. So
+			// releasing left Ctrl while right Ctrl is still the latest press keeps copy on.
+			if (Keyboard.IsKeyUp(Key.LeftCtrl) && lastPressedCopy == Key.LeftCtrl)
+			{
+				copy = false;
+			}
+			if (Keyboard.IsKeyDown(Key.RightCtrl))
+			{
+				copy = true;
+				lastPressedCopy = Key.RightCtrl;
+			}
+			if (Keyboard.IsKeyUp(Key.RightCtrl) && lastPressedCopy == Key.RightCtrl)
+			{
+				copy = false;
+			}
+			if (Keyboard.IsKeyDown(Key.Delete))
+			{
+				delete = true;
+				lastPressedDelete = Key.Delete;
+			}
+			if (Keyboard.IsKeyUp(Key.Delete) && lastPressedDelete == Key.Delete)
+			{
+				delete = false;
+			}
+			if (Keyboard.IsKeyDown(Key.Back))
+			{
+				delete = true;
+				lastPressedDelete = Key.Back;
+			}
+			if (Keyboard.IsKeyUp(Key.Back) && lastPressedDelete == Key.Back)
+			{
+				delete = false;
+			}
+		}
+
+		/// <summary>
+		/// Scrolls by a share of the viewport height when the mouse is within 50 units of the
+		/// bottom or above the header band. For example, a 600-high viewport moves 8 per call, or
+		/// 16 when a snippet row is dragged.
+		/// </summary>
+		public void updateScrollbar(Point mousePos)
+		{
+			double num = 8.0;
+			// Snippet rows are told apart by the text of their DataContext's ToString, which is
+			// the type test used throughout this file.
+			if (draggedRow != null && draggedRow.DataContext.ToString().Contains("SnippetModel"))
+			{
+				num = 16.0;
+			}
+			double num2 = scrollViewer.ActualHeight * (num / 600.0);
+			// The bottom edge allows for twice the grid's bottom margin plus 50 units. The top
+			// edge is the header height plus 50 units.
+			if (mousePos.Y > parentGrid.ActualHeight - parentGrid.Margin.Bottom * 2.0 - 50.0)
+			{
+				scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + num2);
+			}
+			else if (mousePos.Y < 50.0 + structureHeader.ActualHeight)
+			{
+				scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - num2);
+			}
+		}
+
+		/// <summary>
+		/// Moves the ghost and scrolls only while a row drag with a ghost is active. If a drag has
+		/// no source row, any leftover ghost is cleared.
+		/// </summary>
+		private void ParentGrid_DragOver(object sender, DragEventArgs e)
+		{
+			if (draggedRow != null)
+			{
+				if (dragRowAdorner != null)
+				{
+					Point position = e.GetPosition(parentGrid);
+					handleKeys();
+					dragRowAdorner.updateMousePosition(position);
+					updateScrollbar(position);
+				}
+			}
+			else
+			{
+				removeRowAdorners("rowGhostAdorner");
+			}
+			// Left unhandled so the same DragOver also reaches handlers further along the route.
+			e.Handled = false;
+		}
+
+		private void ParentGrid_MouseMove(object sender, MouseEventArgs e)
+		{
+			// Seeing mouse movement with the left button up means a drag has ended without
+			// cleanup, so leftover ghosts are cleared here.
+			if (e.LeftButton != MouseButtonState.Pressed && AdornerLayers_Rows.Count > 0)
+			{
+				removeRowAdorners("rowGhostAdorner");
+			}
+		}
+
+		/// <summary>
+		/// Same ghost tracking as ParentGrid_DragOver, but it scrolls one line at a time with
+		/// LineDown/LineUp rather than by a share of the viewport.
+		/// </summary>
+		private void This_DragOver(object sender, DragEventArgs e)
+		{
+			if (draggedRow != null && dragRowAdorner != null)
+			{
+				Point position = e.GetPosition(parentGrid);
+				handleKeys();
+				dragRowAdorner.updateMousePosition(position);
+				if (e.GetPosition(parentGrid).Y > parentGrid.ActualHeight - parentGrid.Margin.Bottom * 2.0 - 50.0)
+				{
+					scrollViewer.LineDown();
+				}
+				else if (e.GetPosition(parentGrid).Y < 50.0 + structureHeader.ActualHeight)
+				{
+					scrollViewer.LineUp();
+				}
+			}
+			e.Handled = false;
+		}
+
+		/// <summary>
+		/// Decides whether source may be dropped above ("Top") or below ("Bottom") target. Any
+		/// other position string throws. When delete is held, every drop is refused. Most refusals
+		/// only apply to a move, because a copy may land where a move would change nothing.
+		/// </summary>
+		private bool isValidDrop(FrameworkElement source, FrameworkElement target, string position)
+		{
+			if (position != "Top" && position != "Bottom")
+			{
+				throw new InvalidOperationException();
+			}
+			if (delete)
+			{
+				return false;
+			}
+			// The rows next to the target are looked up before any checks, since dropping between
+			// a row and its neighbour is judged against that neighbour's ancestry.
+			object obj = nextRowContext(target, externalCheck: false);
+			object obj2 = previousRowContext(target);
+			List<object> list = new List<object>();
+			// Dropping below target puts the item just above the next row. A move is refused if
+			// the source is that row, or that snippet's task, section or parent section.
+			if (!copy && position == "Bottom" && obj != null)
+			{
+				list.Add(obj);
+				if (obj.ToString().Contains("SnippetModel"))
+				{
+					object parent = ((SnippetModel)obj).getParent();
+					list.Add(parent);
+					if (parent.ToString().Contains("TaskModel"))
+					{
+						SectionModel parentSection = ((TaskModel)parent).getParentSection();
+						list.Add(parentSection);
+						// Only sections that are not top-level in Globals.ProjectData.Sections
+						// have a parent section, so only then is that parent added.
+						if (!Globals.ProjectData.Sections.Contains(parentSection))
+						{
+							list.Add(parentSection.getParent());
+						}
+					}
+					if (parent.ToString().Contains("SectionModel"))
+					{
+						SectionModel sectionModel = parent as SectionModel;
+						if (!Globals.ProjectData.Sections.Contains(sectionModel))
+						{
+							list.Add(sectionModel.getParent());
+						}
+					}
+				}
+				if (list.Contains(source.DataContext))
+				{
+					return false;
+				}
+			}
+			// The mirror case: dropping above target puts the item just below the previous row,
+			// with the same ancestry checks.
+			if (!copy && position == "Top" && obj2 != null)
+			{
+				list.Add(obj2);
+				if (obj2.ToString().Contains("SnippetModel"))
+				{
+					object parent2 = ((SnippetModel)obj2).getParent();
+					list.Add(parent2);
+					if (parent2.ToString().Contains("TaskModel"))
+					{
+						SectionModel parentSection2 = ((TaskModel)parent2).getParentSection();
+						list.Add(parentSection2);
+						if (!Globals.ProjectData.Sections.Contains(parentSection2))
+						{
+							list.Add(parentSection2.getParent());
+						}
+					}
+					if (parent2.ToString().Contains("SectionModel"))
+					{
+						SectionModel sectionModel2 = parent2 as SectionModel;
+						if (!Globals.ProjectData.Sections.Contains(sectionModel2))
+						{
+							list.Add(sectionModel2.getParent());
+						}
+					}
+				}
+				if (list.Contains(source.DataContext))
+				{
+					return false;
+				}
+			}
+			SectionModel sectionModel3 = null;
+			TaskModel taskModel = null;
+			SnippetModel snippetModel = null;
+			// Exactly one of the source variables, and one of the target variables, becomes
+			// non-null, chosen by the model type name.
+			if (source.DataContext.ToString().Contains("SectionModel"))
+			{
+				sectionModel3 = (source.DataContext as SectionModel);
+			}
+			if (source.DataContext.ToString().Contains("TaskModel"))
+			{
+				taskModel = (source.DataContext as TaskModel);
+			}
+			if (source.DataContext.ToString().Contains("SnippetModel"))
+			{
+				snippetModel = (source.DataContext as SnippetModel);
+			}
+			SectionModel sectionModel4 = null;
+			TaskModel taskModel2 = null;
+			SnippetModel snippetModel2 = null;
+			if (target.DataContext.ToString().Contains("SectionModel"))
+			{
+				sectionModel4 = (target.DataContext as SectionModel);
+			}
+			if (target.DataContext.ToString().Contains("TaskModel"))
+			{
+				taskModel2 = (target.DataContext as TaskModel);
+			}
+			if (target.DataContext.ToString().Contains("SnippetModel"))
+			{
+				snippetModel2 = (target.DataContext as SnippetModel);
+			}
+			// A snippet source returns at this point, so the later snippet-source block from the
+			// next one onward is never reached. A snippet may go anywhere except above the
+			// top-level section at index 2, or onto itself when moving.
+			if (snippetModel != null)
+			{
+				if (sectionModel4 != null && Globals.ProjectData.Sections.Contains(sectionModel4) && Globals.ProjectData.Sections.IndexOf(sectionModel4) == 2 && position == "Top")
+				{
+					return false;
+				}
+				if (snippetModel2 != null && snippetModel == snippetModel2 && !copy)
+				{
+					return false;
+				}
+				return true;
+			}
+			// Below an expanded section, the next row is its first child. So only a child of the
+			// right kind may go there: a snippet when snippets are shown, a task when the section
+			// has tasks.
+			if (sectionModel4 != null && position == "Bottom")
+			{
+				if (snippetModel == null && sectionModel4.Snippets.Count > 0 && AllowSnippets)
+				{
+					return false;
+				}
+				if (taskModel == null && sectionModel4.Tasks.Count > 0)
+				{
+					return false;
+				}
+			}
+			if (taskModel2 != null && position == "Bottom" && snippetModel == null && taskModel2.Snippets.Count > 0 && AllowSnippets)
+			{
+				return false;
+			}
+			if (snippetModel2 != null)
+			{
+				object parent3 = snippetModel2.getParent();
+				if (parent3.ToString().Contains("SectionModel"))
+				{
+					// Above a section's first snippet, only a snippet may go, because the section
+					// header sits there.
+					if ((parent3 as SectionModel).Snippets.IndexOf(snippetModel2) == 0 && position == "Top" && snippetModel == null)
+					{
+						return false;
+					}
+					if ((parent3 as SectionModel).Tasks.Count > 0 && position == "Bottom" && snippetModel == null && taskModel == null)
+					{
+						return false;
+					}
+				}
+				if (parent3.ToString().Contains("TaskModel"))
+				{
+					if ((parent3 as TaskModel).Snippets.IndexOf(snippetModel2) == 0 && position == "Top" && snippetModel == null && taskModel == null)
+					{
+						return false;
+					}
+					// Below a task's snippet, non-snippet, non-task rows may only go after the
+					// very last snippet of the section's last task.
+					if (((parent3 as TaskModel).Snippets.IndexOf(snippetModel2) != (parent3 as TaskModel).Snippets.Count - 1 || (parent3 as TaskModel).getParentSection().Tasks.IndexOf(parent3 as TaskModel) != (parent3 as TaskModel).getParentSection().Tasks.Count - 1) && position == "Bottom" && snippetModel == null && taskModel == null)
+					{
+						return false;
+					}
+				}
+			}
+			// Above a section's first task, only a task or a snippet may go.
+			if (taskModel2 != null && taskModel2.getParentSection().Tasks.IndexOf(taskModel2) == 0 && position == "Top" && taskModel == null && snippetModel == null)
+			{
+				return false;
+			}
+			if (sectionModel4 != null)
+			{
+				if (sectionModel3 != null && position == "Bottom" && sectionModel4.Tasks.Count > 0)
+				{
+					return false;
+				}
+				if (sectionModel3 != null && position == "Bottom" && sectionModel4.Snippets.Count > 0 && AllowSnippets)
+				{
+					return false;
+				}
+			}
+			if (snippetModel != null)
+			{
+				if (sectionModel4 != null && Globals.ProjectData.Sections.Contains(sectionModel4) && Globals.ProjectData.Sections.IndexOf(sectionModel4) == 2)
+				{
+					return false;
+				}
+				if (snippetModel2 != null)
+				{
+					if (snippetModel == snippetModel2 && !copy)
+					{
+						return false;
+					}
+					object parent4 = snippetModel.getParent();
+					object parent5 = snippetModel2.getParent();
+					if (parent4 == parent5)
+					{
+						if (parent4.ToString().Contains("SectionModel"))
+						{
+							int num = (parent4 as SectionModel).Snippets.IndexOf(snippetModel);
+							int num2 = (parent5 as SectionModel).Snippets.IndexOf(snippetModel2);
+							if (position == "Top" && num == num2 - 1 && !copy)
+							{
+								return false;
+							}
+							if (position == "Bottom" && num == num2 + 1 && !copy)
+							{
+								return false;
+							}
+						}
+						if (parent4.ToString().Contains("TaskModel"))
+						{
+							int num3 = (parent4 as TaskModel).Snippets.IndexOf(snippetModel);
+							int num4 = (parent5 as TaskModel).Snippets.IndexOf(snippetModel2);
+							if (position == "Top" && num3 == num4 - 1 && !copy)
+							{
+								return false;
+							}
+							if (position == "Bottom" && num3 == num4 + 1 && !copy)
+							{
+								return false;
+							}
+						}
+					}
+					return true;
+				}
+				if (taskModel2 != null)
+				{
+					if (position == "Bottom" && taskModel2.Snippets.Count > 0 && taskModel2.Snippets[taskModel2.Snippets.Count - 1] == snippetModel && !copy)
+					{
+						return false;
+					}
+					if (position == "Top")
+					{
+						SectionModel parentSection3 = taskModel2.getParentSection();
+						if (parentSection3.Tasks[0] == taskModel2)
+						{
+							if (parentSection3.Snippets.Count > 0 && parentSection3.Snippets[parentSection3.Snippets.Count - 1] == snippetModel && !copy)
+							{
+								return false;
+							}
+						}
+						else
+						{
+							TaskModel taskModel3 = parentSection3.Tasks[parentSection3.Tasks.Count - 1];
+							if (taskModel3.Snippets.Count > 0 && taskModel3.Snippets[taskModel3.Snippets.Count - 1] == snippetModel && !copy)
+							{
+								return false;
+							}
+						}
+					}
+				}
+				if (sectionModel4 != null)
+				{
+					if (position == "Bottom" && sectionModel4.Snippets.Count > 0 && sectionModel4.Snippets[sectionModel4.Snippets.Count - 1] == snippetModel && !copy)
+					{
+						return false;
+					}
+					if (position == "Top")
+					{
+						object parent6 = sectionModel4.getParent();
+						SectionModel sectionModel5 = null;
+						ProjectDataModel projectDataModel = null;
+						if (parent6.ToString().Contains("SectionModel"))
+						{
+							sectionModel5 = (parent6 as SectionModel);
+						}
+						if (parent6.ToString().Contains("ProjectDataModel"))
+						{
+							projectDataModel = (parent6 as ProjectDataModel);
+						}
+						if (projectDataModel != null)
+						{
+							if (projectDataModel.Sections[2] == sectionModel4)
+							{
+								return false;
+							}
+							SectionModel sectionModel6 = projectDataModel.Sections[projectDataModel.Sections.IndexOf(sectionModel4) - 1];
+							if (sectionModel6.ChildSections.Count > 0)
+							{
+								SectionModel sectionModel7 = sectionModel6.ChildSections[sectionModel6.ChildSections.Count - 1];
+								if (sectionModel7.Tasks.Count > 0)
+								{
+									TaskModel taskModel4 = sectionModel7.Tasks[sectionModel7.Tasks.Count - 1];
+									if (taskModel4.Snippets.Count > 0 && taskModel4.Snippets[taskModel4.Snippets.Count - 1] == snippetModel && !copy)
+									{
+										return false;
+									}
+								}
+								else if (sectionModel7.Snippets.Count > 0 && sectionModel7.Snippets[sectionModel7.Snippets.Count - 1] == snippetModel && !copy)
+								{
+									return false;
+								}
+							}
+							else if (sectionModel6.Tasks.Count > 0)
+							{
+								TaskModel taskModel5 = sectionModel6.Tasks[sectionModel6.Tasks.Count - 1];
+								if (taskModel5.Snippets.Count > 0 && taskModel5.Snippets[taskModel5.Snippets.Count - 1] == snippetModel && !copy)
+								{
+									return false;
+								}
+							}
+							else if (sectionModel6.Snippets.Count > 0 && sectionModel6.Snippets[sectionModel6.Snippets.Count - 1] == snippetModel && !copy)
+							{
+								return false;
+							}
+						}
+						if (sectionModel5 != null)
+						{
+							if (sectionModel5.ChildSections[0] == sectionModel4)
+							{
+								if (sectionModel5.Tasks.Count > 0)
+								{
+									TaskModel taskModel6 = sectionModel5.Tasks[sectionModel5.Tasks.Count - 1];
+									if (taskModel6.Snippets.Count > 0 && taskModel6.Snippets[taskModel6.Snippets.Count - 1] == snippetModel && !copy)
+									{
+										return false;
+									}
+								}
+								else if (sectionModel5.Snippets.Count > 0 && sectionModel5.Snippets[sectionModel5.Snippets.Count - 1] == snippetModel && !copy)
+								{
+									return false;
+								}
+							}
+							else
+							{
+								SectionModel sectionModel8 = sectionModel5.ChildSections[sectionModel5.ChildSections.IndexOf(sectionModel4) - 1];
+								if (sectionModel8.Tasks.Count > 0)
+								{
+									TaskModel taskModel7 = sectionModel8.Tasks[sectionModel8.Tasks.Count - 1];
+									if (taskModel7.Snippets.Count > 0 && taskModel7.Snippets[taskModel7.Snippets.Count - 1] == snippetModel && !copy)
+									{
+										return false;
+									}
+								}
+								else if (sectionModel8.Snippets.Count > 0 && sectionModel8.Snippets[sectionModel8.Snippets.Count - 1] == snippetModel && !copy)
+								{
+									return false;
+								}
+							}
+						}
+					}
+				}
+			}
+			// A task or section dropped next to a snippet. The drop is refused when the snippet
+			// lives under the dragged task or section, or one level below the dragged section.
+			if (snippetModel2 != null)
+			{
+				object parent7 = snippetModel2.getParent();
+				SectionModel sectionModel9 = null;
+				TaskModel taskModel8 = null;
+				if (parent7.ToString().Contains("SectionModel"))
+				{
+					sectionModel9 = (parent7 as SectionModel);
+					if (sectionModel3 == sectionModel9)
+					{
+						return false;
+					}
+					if (!Globals.ProjectData.Sections.Contains(sectionModel9) && sectionModel3 == (sectionModel9.getParent() as SectionModel))
+					{
+						return false;
+					}
+				}
+				if (parent7.ToString().Contains("TaskModel"))
+				{
+					taskModel8 = (parent7 as TaskModel);
+					if (taskModel == taskModel8)
+					{
+						return false;
+					}
+					SectionModel parentSection4 = taskModel8.getParentSection();
+					if (sectionModel3 == parentSection4)
+					{
+						return false;
+					}
+					if (!Globals.ProjectData.Sections.Contains(parentSection4) && sectionModel3 == (parentSection4.getParent() as SectionModel))
+					{
+						return false;
+					}
+				}
+				if (position == "Bottom")
+				{
+					// Below the last snippet of its parent is allowed. Any other position next to
+					// a snippet is allowed only when copying.
+					if (sectionModel9 != null && sectionModel9.Snippets.IndexOf(snippetModel2) == sectionModel9.Snippets.Count - 1)
+					{
+						return true;
+					}
+					if (taskModel8 != null && taskModel8.Snippets.IndexOf(snippetModel2) == taskModel8.Snippets.Count - 1)
+					{
+						return true;
+					}
+				}
+				if (!copy)
+				{
+					return false;
+				}
+				return true;
+			}
+			// Sections are compared by their parent, which is the second-to-last entry of the path
+			// from getPathToSection; a one-entry path means top level. A move is refused onto
+			// itself, into an adjacent slot that keeps its place, or into its own descendants.
+			if (sectionModel3 != null && sectionModel4 != null && !delete)
+			{
+				List<SectionModel> pathToSection = getPathToSection(sectionModel3.SectionID.ToString());
+				List<SectionModel> pathToSection2 = getPathToSection(sectionModel4.SectionID.ToString());
+				SectionModel sectionModel10 = null;
+				SectionModel sectionModel11 = null;
+				ProjectDataModel projectDataModel2 = null;
+				if (pathToSection.Count > 1)
+				{
+					sectionModel10 = pathToSection[pathToSection.Count - 2];
+				}
+				if (pathToSection2.Count > 1)
+				{
+					sectionModel11 = pathToSection2[pathToSection2.Count - 2];
+				}
+				else
+				{
+					projectDataModel2 = Globals.ProjectData;
+				}
+				int num5 = 0;
+				// num5 is the target's index among its siblings, under its parent section or in
+				// the project's top-level list.
+				num5 = ((sectionModel11 == null) ? projectDataModel2.Sections.IndexOf(sectionModel4) : sectionModel11.ChildSections.IndexOf(sectionModel4));
+				if (sectionModel3 == sectionModel4 && !copy)
+				{
+					return false;
+				}
+				if (sectionModel10 != null && sectionModel11 != null)
+				{
+					if (sectionModel10 == sectionModel11)
+					{
+						if (position == "Top" && num5 == sectionModel11.ChildSections.IndexOf(sectionModel3) + 1 && !copy)
+						{
+							return false;
+						}
+						if (position == "Bottom" && num5 == sectionModel11.ChildSections.IndexOf(sectionModel3) - 1 && !copy)
+						{
+							return false;
+						}
+					}
+				}
+				else if (sectionModel10 == null && sectionModel11 == null)
+				{
+					if (position == "Top" && num5 == projectDataModel2.Sections.IndexOf(sectionModel3) + 1 && !copy)
+					{
+						return false;
+					}
+					if (position == "Bottom" && num5 == projectDataModel2.Sections.IndexOf(sectionModel3) - 1 && !copy)
+					{
+						return false;
+					}
+				}
+				if (sectionModel3.getDescendants(sectionModel3).Contains(sectionModel4) && !copy)
+				{
+					return false;
+				}
+			}
+			if (taskModel != null && !delete)
+			{
+				// As with snippets, nothing but a copy may go above the top-level section at index
+				// 2.
+				if (sectionModel4 != null && Globals.ProjectData.Sections.Contains(sectionModel4) && Globals.ProjectData.Sections.IndexOf(sectionModel4) == 2 && position == "Top")
+				{
+					return false;
+				}
+				if (taskModel == taskModel2 && !copy)
+				{
+					return false;
+				}
+			}
+			// A section dropped next to a task is only allowed after the last task of its section
+			// or before the first one. It then gets the same checks against adjacent slots and
+			// descendants as the section-on-section case. Any middle position is refused.
+			if (taskModel2 != null && taskModel == null && sectionModel3 != null && !delete)
+			{
+				SectionModel parentSection5 = taskModel2.getParentSection();
+				if (position == "Bottom")
+				{
+					if (parentSection5.Tasks.IndexOf(taskModel2) == parentSection5.Tasks.Count - 1)
+					{
+						List<SectionModel> pathToSection3 = getPathToSection(sectionModel3.SectionID.ToString());
+						List<SectionModel> pathToSection4 = getPathToSection(parentSection5.SectionID.ToString());
+						SectionModel sectionModel12 = null;
+						SectionModel sectionModel13 = null;
+						ProjectDataModel projectDataModel3 = null;
+						if (pathToSection3.Count > 1)
+						{
+							sectionModel12 = pathToSection3[pathToSection3.Count - 2];
+						}
+						if (pathToSection4.Count > 1)
+						{
+							sectionModel13 = pathToSection4[pathToSection4.Count - 2];
+						}
+						else
+						{
+							projectDataModel3 = Globals.ProjectData;
+						}
+						int num6 = 0;
+						num6 = ((sectionModel13 == null) ? projectDataModel3.Sections.IndexOf(parentSection5) : sectionModel13.ChildSections.IndexOf(parentSection5));
+						if (sectionModel3 == parentSection5 && !copy)
+						{
+							return false;
+						}
+						if (sectionModel12 != null && sectionModel13 != null)
+						{
+							if (sectionModel12 == sectionModel13)
+							{
+								if (position == "Top" && num6 == sectionModel13.ChildSections.IndexOf(sectionModel3) + 1 && !copy)
+								{
+									return false;
+								}
+								if (position == "Bottom" && num6 == sectionModel13.ChildSections.IndexOf(sectionModel3) - 1 && !copy)
+								{
+									return false;
+								}
+							}
+						}
+						else if (sectionModel12 == null && sectionModel13 == null)
+						{
+							if (position == "Top" && num6 == projectDataModel3.Sections.IndexOf(sectionModel3) + 1 && !copy)
+							{
+								return false;
+							}
+							if (position == "Bottom" && num6 == projectDataModel3.Sections.IndexOf(sectionModel3) - 1 && !copy)
+							{
+								return false;
+							}
+						}
+						if (sectionModel3.getDescendants(sectionModel3).Contains(parentSection5) && !copy)
+						{
+							return false;
+						}
+					}
+					else
+					{
+						return false;
+					}
+				}
+				else if (position == "Top")
+				{
+					if (parentSection5.Tasks.IndexOf(taskModel2) == 0)
+					{
+						List<SectionModel> pathToSection5 = getPathToSection(sectionModel3.SectionID.ToString());
+						List<SectionModel> pathToSection6 = getPathToSection(parentSection5.SectionID.ToString());
+						SectionModel sectionModel14 = null;
+						SectionModel sectionModel15 = null;
+						ProjectDataModel projectDataModel4 = null;
+						if (pathToSection5.Count > 1)
+						{
+							sectionModel14 = pathToSection5[pathToSection5.Count - 2];
+						}
+						if (pathToSection6.Count > 1)
+						{
+							sectionModel15 = pathToSection6[pathToSection6.Count - 2];
+						}
+						else
+						{
+							projectDataModel4 = Globals.ProjectData;
+						}
+						int num7 = 0;
+						num7 = ((sectionModel15 == null) ? projectDataModel4.Sections.IndexOf(parentSection5) : sectionModel15.ChildSections.IndexOf(parentSection5));
+						if (sectionModel3 == parentSection5 && !copy)
+						{
+							return false;
+						}
+						if (sectionModel14 != null && sectionModel15 != null)
+						{
+							if (sectionModel14 == sectionModel15)
+							{
+								// Above the first task means just below the section header, so it
+								// is judged as landing right after parentSection5. The move is
+								// refused when the source already follows parentSection5 directly
+								// in the same parent.
+								if (num7 == sectionModel15.ChildSections.IndexOf(sectionModel3) - 1 && !copy)
+								{
+									return false;
+								}
+							}
+						}
+						else if (sectionModel14 == null && sectionModel15 == null && num7 == projectDataModel4.Sections.IndexOf(sectionModel3) - 1 && !copy)
+						{
+							return false;
+						}
+						if (sectionModel3.getDescendants(sectionModel3).Contains(parentSection5) && !copy)
+						{
+							return false;
+						}
+					}
+					else
+					{
+						return false;
+					}
+				}
+			}
+			return true;
+		}
+	}
+}
