@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Net;
 using System.Text;
-using WritingHelper.Models.Globals;
+using WritingHelper.Models;
 using System.IO;
 using System.Reflection;
 using Microsoft.Win32;
@@ -256,7 +256,7 @@ namespace WritingHelper
 
         private static async Task<bool> SendEventAsync(String _eventCategory, String _eventLabel, int _eventValue)
         {
-            String URL = "https://ssl.google-analytics.com/collect";
+            String URL = Globals.Settings.AnalyticsAddress;
             String Ver = "1";
             String post_data = string.Empty;
             Hit_Type tType = Hit_Type.@event;
@@ -313,7 +313,7 @@ namespace WritingHelper
         /// </summary>
         private static async Task<bool> SendSessionEventAsync(String _eventCategory, String _eventLabel, int _eventValue, Session_Control _sessionControl)
         {
-            String URL = "https://ssl.google-analytics.com/collect";
+            String URL = Globals.Settings.AnalyticsAddress;
             String Ver = "1";
             String post_data = string.Empty;
             Hit_Type tType = Hit_Type.@event;
@@ -392,7 +392,7 @@ namespace WritingHelper
         //Call the script and send across the data. Wait for the operation to complete.
         public static bool SendSyncSessionEvent(String _eventCategory, String _eventLabel, int _eventValue, Session_Control _sessionControl)
         {
-            String URL = "https://ssl.google-analytics.com/collect";
+            String URL = Globals.Settings.AnalyticsAddress;
             String Ver = "1";
             String post_data = string.Empty;
             Hit_Type tType = Hit_Type.@event;
@@ -465,34 +465,34 @@ namespace WritingHelper
         //Report and cear offline analytics stats, when you have an internet connection
         public static void ReportOfflineAnalytics()
         {
-            if (File.Exists(Settings.settingsFileLocation) == false)
+            if (File.Exists(Globals.Settings.settingsFileLocation) == false)
             {
                 return;
             }
 
             //Offline session duration, in minutes
-            if (Settings.OA_SessionDurationMinutes.Count == 0)
+            if (Globals.Settings.OA_SessionDurationMinutes.Count == 0)
             {
                 return;
             }
             // One summary hit with the count, then one hit per session carrying its length in
             // minutes.
-            SendEvent("Number of Offline Sessions", null, Settings.OA_SessionDurationMinutes.Count);
-            foreach (var item in Settings.OA_SessionDurationMinutes)
+            SendEvent("Number of Offline Sessions", null, Globals.Settings.OA_SessionDurationMinutes.Count);
+            foreach (var item in Globals.Settings.OA_SessionDurationMinutes)
             {
                 SendEvent("Offline Session Duration", "Minutes", item);
             }
-            Settings.OA_SessionDurationMinutes.Clear();
+            Globals.Settings.OA_SessionDurationMinutes.Clear();
 
             //Offline Create Mind Map button clicks
-            if (Settings.OA_MindMapButtonClicks > 0)
+            if (Globals.Settings.OA_MindMapButtonClicks > 0)
             {
-                SendEvent("Offline Create Mind Map", Settings.MindMapFormat, Settings.OA_MindMapButtonClicks);
-                Settings.OA_MindMapButtonClicks = 0;
+                SendEvent("Offline Create Mind Map", Globals.Settings.MindMapFormat, Globals.Settings.OA_MindMapButtonClicks);
+                Globals.Settings.OA_MindMapButtonClicks = 0;
             }
 
             //Offline Publish to Word button clicks
-            if (Settings.OA_PublishButtonClicks > 0)
+            if (Globals.Settings.OA_PublishButtonClicks > 0)
             {
                 // Word version strings with no case below, such as "13.0", are reported as "Not
                 // Found".
@@ -529,8 +529,8 @@ namespace WritingHelper
                         break;
                 }
 
-                SendEvent("Offline Publish to Word", versionName, Settings.OA_PublishButtonClicks);
-                Settings.OA_PublishButtonClicks = 0;
+                SendEvent("Offline Publish to Word", versionName, Globals.Settings.OA_PublishButtonClicks);
+                Globals.Settings.OA_PublishButtonClicks = 0;
             }
         }
     }

@@ -1546,6 +1546,22 @@ namespace WritingHelper
                     return "Cancel";
                 }
 
+                return WriteInspirationfile(centerNode, sanitizedChildNodes, filePath);
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// Writes the map, from the center node and child nodes already made valid XML, into the
+        /// Inspiration file at filePath. Returns filePath, or "" on any failure.
+        /// </summary>
+        public string WriteInspirationfile(string centerNode, List<string> sanitizedChildNodes, string filePath)
+        {
+            try
+            {
                 string InspFileDirectory = MindMapCreationDirectory + $"insp_creator\\";
 
                 if (Directory.Exists(InspFileDirectory))

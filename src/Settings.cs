@@ -31,6 +31,8 @@ namespace WritingHelper {
             PresetTheme = "Light Mode";
             InspirationPath = @"C:\Program Files (x86)\Inspiration 10 IE\Insp10IE.exe";
             MindViewPath = @"C:\Program Files\MatchWare\MindView 8.0\MindView.exe";
+            ConnectionCheckAddress = "8.8.8.8";
+            AnalyticsAddress = "https://ssl.google-analytics.com/collect";
             recentProjectLocations = new List<string>();
             ApplicationTheme = new AppThemes();
             OA_AnalyticsId = "";
@@ -62,6 +64,17 @@ namespace WritingHelper {
         public string InspirationPath { get; set; }
 
         public string MindViewPath { get; set; }
+
+        /// <summary>
+        /// The host that ProjectDataModel.HasInternetConnection pings to tell whether the program
+        /// is online.
+        /// </summary>
+        public string ConnectionCheckAddress { get; set; }
+
+        /// <summary>
+        /// The address Analytics posts its hits to.
+        /// </summary>
+        public string AnalyticsAddress { get; set; }
 
         public AppThemes ApplicationTheme { get; set; }
 
@@ -225,6 +238,8 @@ namespace WritingHelper {
             newSettings.UsersName = UsersName;
             newSettings.InspirationPath = InspirationPath;
             newSettings.MindViewPath = MindViewPath;
+            newSettings.ConnectionCheckAddress = ConnectionCheckAddress;
+            newSettings.AnalyticsAddress = AnalyticsAddress;
             newSettings.OA_AnalyticsId = OA_AnalyticsId;
             newSettings.OA_MindMapButtonClicks = OA_MindMapButtonClicks;
             newSettings.OA_PublishButtonClicks = OA_PublishButtonClicks;
@@ -301,6 +316,8 @@ namespace WritingHelper {
                     UseUncitedSources = result.UseUncitedSources;
                     InspirationPath = result.InspirationPath;
                     MindViewPath = result.MindViewPath;
+                    ConnectionCheckAddress = result.ConnectionCheckAddress;
+                    AnalyticsAddress = result.AnalyticsAddress;
                     // The loaded lists are taken over by reference rather than copied; the
                     // deserialized Settings is not used afterwards.
                     recentProjectLocations = result.recentProjectLocations;

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
-using WritingHelper.Models.Globals;
+using WritingHelper.Models;
 
 /// <summary>
 /// Persists only whether the embedded web view was open; XmlSerializer writes the public field and

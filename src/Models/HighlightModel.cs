@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using WritingHelper.Commands;
 
 namespace WritingHelper.Models
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using GalaSoft.MvvmLight;
-using WritingHelper.Data;
 using System.Windows.Media;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -238,7 +237,7 @@ namespace WritingHelper.Models
                 try
                 {
                     Ping myPing = new Ping();
-                    String host = "8.8.8.8";
+                    String host = Globals.Settings.ConnectionCheckAddress;
                     int timeout = 5000;
                     // Ping.Send blocks the calling thread, so the first check from the UI thread
                     // can freeze it for up to the timeout.
@@ -296,7 +295,7 @@ namespace WritingHelper.Models
             try
             {
                 Ping myPing = new Ping();
-                String host = "8.8.8.8";
+                String host = Globals.Settings.ConnectionCheckAddress;
                 int timeout = 5000;
                 PingReply reply = myPing.Send(host, timeout);
                 if (reply == null || reply.Status != IPStatus.Success)

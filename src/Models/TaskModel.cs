@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using WritingHelper.Commands;
 using WritingHelper.ViewModels;
 
 namespace WritingHelper.Models

@@ -130,9 +130,10 @@ namespace WritingHelper.Models
                         if (node6.ChildNodes != null)
                             foreach (XmlNode node in node6.ChildNodes)
                             {
-                                // Any RelatedWords items already present after deserialization
-                                // stay in place, and the hand-read values are added after them.
-                                model.Dictionary[i].RelatedWords.Add(node.InnerText);
+                                // The serializer may already have read the same items, so each
+                                // hand-read value is added only once.
+                                if (!model.Dictionary[i].RelatedWords.Contains(node.InnerText))
+                                    model.Dictionary[i].RelatedWords.Add(node.InnerText);
                             }
                     }
 

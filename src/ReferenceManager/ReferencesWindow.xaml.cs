@@ -16,7 +16,7 @@ namespace WritingHelper.ReferenceManager
         /// Uses the reference manager library's SourceType, not the model's enum of the same name;
         /// the constructor maps between them.
         /// </summary>
-        public SourceType SearchType = SourceType.All;
+        public SourceType SearchType = SourceType.ALL;
         public ReferenceManagerSourceObject Result;
         /// <summary>
         /// Only Book and Journal narrow the search; every other model type, Website included,

@@ -886,6 +886,8 @@ namespace WritingHelper.ViewModels
             {
                 Analytics.SendSyncSessionEvent("Stop Application", null, 0, Analytics.Session_Control.end);
             }
+            // Keeps the offline counts and the settings also when no project is open to save them.
+            Globals.Settings.SaveSettings();
             
             if (Globals.ProjectPath != "" && Globals.MainWindow.currentContent != Globals.MainWindow.getContentByName("Welcome"))
             {

@@ -24,7 +24,6 @@ using WritingHelper.Views;
 using Patagames.Pdf.Net.BasicTypes;
 using Patagames.Pdf.Net.Annotations;
 using Microsoft.Office.Interop.Word;
-using static WritingHelper.ViewModels.WorkspaceViewModel;
 using _Document = Microsoft.Office.Interop.Word._Document;
 using System.Text.RegularExpressions;
 using Application = System.Windows.Application;
@@ -2445,9 +2444,19 @@ public class PdfViewerViewModel : ViewModelBase
                     // A newly opened file always starts on the first section.
                     sectionList.SelectedIndex = 0;                  
                     PdfViewerControl t = Globals.MainWindow.currentContent as PdfViewerControl;
+                    // Unless suppressed, the new source window asks for the book or journal this
+                    // file is; a book comes back in its Tag, a journal adds itself.
+                    Views.SourceCreation.LocalSourceCreationWindow sourceWindow = null;
+                    if (!hideNewSourceWindow)
+                    {
+                        sourceWindow = new Views.SourceCreation.LocalSourceCreationWindow { Owner = Globals.MainWindow };
+                        sourceWindow.WindowFrame.Navigate(new Views.SourceCreation.TypeSelectionPage());
+                        sourceWindow.ShowDialog();
+                        if (sourceWindow.Tag is SourceModel) SourceDataCreationViewModel.AddSourceToProject((SourceModel)sourceWindow.Tag);
+                    }
                     // Unless suppressed, every open adds a new blank source entry for this file to
                     // the project, even if the file is already listed.
-                    if (!hideNewSourceWindow)
+                    if (!hideNewSourceWindow && sourceWindow.Tag == null && !sourceWindow.sourceCreated)
                     {
                         SourceModel source = new SourceModel();
                         source.ID = System.Guid.NewGuid();

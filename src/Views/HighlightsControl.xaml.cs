@@ -562,7 +562,7 @@ namespace WritingHelper.Views
             HighlightModel h = (sender as FrameworkElement).DataContext as HighlightModel;
 
             PdfViewerControl parent = getParentUserControl();
-            if (parent != null) parent.pdfViewModel.removeHighlight(h, includeSnippets: true, updatePDF: true);
+            if (parent != null) parent.pdfViewModel.removeHighlight(h, true, true);
 
             // The highlight is removed from the model even when no PDF viewer ancestor is found.
             Source.Highlights.Remove(h);
@@ -741,7 +741,7 @@ namespace WritingHelper.Views
             HighlightModel h = (sender as FrameworkElement).DataContext as HighlightModel;
 
             PdfViewerControl parent = getParentUserControl();
-            if (parent != null) parent.pdfViewModel.removeHighlight(h, includeSnippets: true, updatePDF: true);
+            if (parent != null) parent.pdfViewModel.removeHighlight(h, true, true);
 
             Source.Highlights.Remove(h);
 

@@ -21,14 +21,6 @@ namespace WritingHelper.Views
 {
     public partial class OrganiseStructureControl : UserControl
     {
-        public bool NestedSubsections { get; set; }
-        public bool AllowSnippets { get; set; }
-        bool inSnippetsTab = false;
-        public bool copy = false;
-        public bool delete = false;
-
-        public object selectedRow { get; set; }
-        public ProjectDataModel ProjectProperty;
         /// <summary>
         /// Moves, copies or deletes the row shown by source relative to target, where position says
         /// whether the drop landed on the target's top or bottom edge. The copy and delete fields
@@ -451,8 +443,8 @@ namespace WritingHelper.Views
                             }
                         }
                     }
-                    var source = sourceRowSnippet.getParent();
-                    if(source.ToString().Contains("SectionModel"))
+                    var Source = sourceRowSnippet.getParent();
+                    if(Source.ToString().Contains("SectionModel"))
                     {
                         // The link from the source highlight to this snippet is dropped before the
                         // snippet leaves its list, so the highlight no longer lists a snippet that
@@ -464,9 +456,9 @@ namespace WritingHelper.Views
                                 h.AssociatedSnippetGuids.Remove(sourceRowSnippet.SnippetID);
                             }
                         }
-                        (source as SectionModel).Snippets.Remove(sourceRowSnippet);
+                        (Source as SectionModel).Snippets.Remove(sourceRowSnippet);
                     }
-                    if (source.ToString().Contains("TaskModel"))
+                    if (Source.ToString().Contains("TaskModel"))
                     {
                         foreach (HighlightModel h in sourceRowSnippet.GetSource().Highlights)
                         {
@@ -475,7 +467,7 @@ namespace WritingHelper.Views
                                 h.AssociatedSnippetGuids.Remove(sourceRowSnippet.SnippetID);
                             }
                         }
-                        (source as TaskModel).Snippets.Remove(sourceRowSnippet);
+                        (Source as TaskModel).Snippets.Remove(sourceRowSnippet);
                     }
                 }
                 // Delete mode lasts for one operation only.

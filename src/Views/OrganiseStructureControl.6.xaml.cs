@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Xml.Linq;
-using WritingHelper.Classes;
 using WritingHelper.Models;
 
 namespace WritingHelper.Views

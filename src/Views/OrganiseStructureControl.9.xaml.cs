@@ -3,10 +3,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using WritingHelper.Classes;
-using WritingHelper.Interfaces;
 using WritingHelper.Models;
-using WritingHelper.SQL_Mofication;
 
 namespace WritingHelper.Views
 {

@@ -1008,7 +1008,7 @@ namespace WritingHelper.Views
             ExportToMindMap exportedMindMap = new ExportToMindMap();
 
             string mindMapFormat = Globals.Settings.MindMapFormat;
-            if (mindMapFormat == "ClaroIdeas PC")
+            if (mindMapFormat == "TalsatecIdeas PC")
             {
                 string claroIdeasPath = "";
                 string programFilesX86Path = "C:\\Program Files (x86)\\Claro Software\\ClaroIdeas\\ClaroIdeas.exe";

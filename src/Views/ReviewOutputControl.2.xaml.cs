@@ -6,19 +6,11 @@ using System.Windows.Documents;
 using System;
 using System.Windows.Threading;
 using WritingHelper.Models;
-using WritingHelper.Licensing;
-using WritingHelper.Threading;
-using WritingHelper.FileIO;
-using WritingHelper.Messages;
-using WritingHelper.PDF;
 using GalaSoft.MvvmLight.Command;
 using Patagames.Pdf.Net;
-using Patagames.Pdf.Net.Wpf_Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.TextFormatting;
 using GalaSoft.MvvmLight.Threading;
-using WritingHelper.SpellCheck;
-using WritingHelper.Handlers;
 using System.Runtime.Remoting.Lifetime;
 
 namespace WritingHelper.Views
@@ -28,25 +20,6 @@ namespace WritingHelper.Views
     /// </summary>
     public partial class ReviewOutputControl : System.Windows.Controls.UserControl
     {
-        /// <summary>
-        /// When true, the snippet checks in isValidDrop that depend on it treat a row that already
-        /// holds snippets as closed below to sections and tasks; when false those checks are
-        /// skipped.
-        /// </summary>
-        public bool AllowSnippets { get; set; }
-        public object selectedRow { get; set; }
-        /// <summary>
-        /// Set by the caller before isValidDrop and moveRow. When true, the "same row" and "already
-        /// adjacent" rejections are skipped, and moveRow moves a clone of the source instead of the
-        /// source itself.
-        /// </summary>
-        public bool copy = false;
-        /// <summary>
-        /// When true, isValidDrop always returns false and moveRow takes the delete branch. moveRow
-        /// resets it to false only when the user declines a section removal; otherwise the caller
-        /// must reset it.
-        /// </summary>
-        public bool delete = false;
 
         //validates whether this is a legal drag drop operation based upon where the current locaton of the mouse is and the object of origination
 

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using WritingHelper.Models;
-using Microsoft.VisualBasic;
 
 namespace WritingHelper.Views
 {

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using WritingHelper.Models;
 using System.Windows.Controls;
 using WritingHelper.Views;
-using WritingHelper.Messages;
 using Newtonsoft.Json;
 using Microsoft.Win32;
 

@@ -4,10 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using System.Windows.Threading;
-using WritingHelper.Managers;
-using WritingHelper.Messages;
-using WritingHelper.MoodleAPI;
-using WritingHelper.Utils;
 using Path = System.IO.Path;
 
 #endregion
@@ -18,16 +14,12 @@ namespace WritingHelper.Views
     // Interaction logic for ReviewOutputControl.xaml
     public partial class ReviewOutputControl : UserControl
     {
-        // define does nested subsections for this instance
-        public bool NestedSubsections { get; set; }
         /// <summary>
         /// Registered under the name "NestedSubsections" with ReviewOutputControl as owner;
         /// registering the same name and owner type a second time throws.
         /// </summary>
         public static readonly DependencyProperty nestedSubsections = DependencyProperty.Register("NestedSubsections", typeof(bool), typeof(ReviewOutputControl));
 
-        // indicate whether the control allows snippet blending or not
-        public bool AllowSnippets { get; set; }
         /// <summary>
         /// Registered under the name "AllowSnippets" with ReviewOutputControl as owner; the same
         /// name and owner rule applies as above.

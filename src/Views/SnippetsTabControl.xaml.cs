@@ -33,6 +33,8 @@ namespace WritingHelper.Views
         public SnippetsTabControl()
         {
             InitializeComponent();
+            // The side bar shows one tab at a time, starting with the unsorted snippets.
+            SwitchToUnsortedSnippetsTab();
         }
 
         public void setSelectedStructureToNull()

@@ -216,7 +216,7 @@ namespace WritingHelper.Views
 			}
 			// The rows next to the target are looked up before any checks, since dropping between
 			// a row and its neighbour is judged against that neighbour's ancestry.
-			object obj = nextRowContext(target, externalCheck: false);
+			object obj = nextRowContext(target, ignoreSnippets: false);
 			object obj2 = previousRowContext(target);
 			List<object> list = new List<object>();
 			// Dropping below target puts the item just above the next row. A move is refused if

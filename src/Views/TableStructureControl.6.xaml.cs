@@ -10,10 +10,6 @@ using System.Windows.Media;
 
 using WritingHelper.Models;
 using System.Collections.ObjectModel;
-using WritingHelper.Views.CitationCreator;
-using WritingHelper.Views.Pages;
-using WritingHelper.Interactions;
-using WritingHelper.Behaviours;
 using System.Windows.Interop;
 using System.Windows.Threading;
 

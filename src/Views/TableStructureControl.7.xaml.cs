@@ -12,7 +12,6 @@ using WritingHelper.Models;
 using System.Windows.Media.TextFormatting;
 using Microsoft.Win32;
 using System.Windows.Input.StylusPlugIns;
-using Microsoft.VisualBasic;
 using System.Drawing;
 using Point = System.Windows.Point;
 using DataFormat = System.Windows.DataFormat;
@@ -30,7 +29,6 @@ namespace WritingHelper.Views
         /// Elements whose hit-testing was switched off are kept here so the next mouse move over
         /// any row can turn it back on and empty the list.
         /// </summary>
-        private List<UIElement> hitDisabled = new List<UIElement>();
 
 
         private void Row_MouseMove(object sender, MouseEventArgs e)

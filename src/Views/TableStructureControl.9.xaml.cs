@@ -14,22 +14,17 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using WritingHelper.Models;
-using WritingHelper.Views.ProjectCreation;
 using WritingHelper.Views.SourceCreation;
-using WritingHelper.Windows;
 using System.Speech.Synthesis;
 using WritingHelper.Views;
 using HtmlAgilityPack;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Page = WritingHelper.Models.Page;
-using WritingHelper.Factories;
 using ListBox = System.Windows.Controls.ListBox;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using MessageBox = System.Windows.MessageBox;
 using Paragraph = System.Windows.Documents.Paragraph;
 using Window = System.Windows.Window;
-using WritingHelper.Resources.Templates; 
 
 namespace WritingHelper.Views
 {
@@ -628,7 +623,6 @@ namespace WritingHelper.Views
                 }
             }
         }
-        public Object droppedRow;
 
         #region ************** Event Handlers ************** //
         #region Page Events

@@ -671,8 +671,8 @@ namespace WritingHelper.Views {
 
                                            adornedElement: adornedElement,
                                            ghostElement: ghostElement, mousePos,
-                                           tableStructureControl: this,
-                                           relativeHeight: initialHeight);
+                                           dataContext: this,
+                                           initHeight: initialHeight);
 
                 adorner.Name = "rowGhostAdorner";
                 if (adornerLayer != null) {

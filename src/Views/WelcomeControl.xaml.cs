@@ -213,6 +213,8 @@ namespace WritingHelper.Views
             projectSource.Mode = System.Windows.Data.BindingMode.OneWay;
             projectSource.Source = Models.Globals.Settings.getRecentProjects();
             RecentProjectsItemControl.SetBinding(ItemsControl.ItemsSourceProperty, projectSource);
+            // getRecentProjects gives null when no recent project could be read.
+            noRecentProjectsContainer.Visibility = projectSource.Source == null ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>

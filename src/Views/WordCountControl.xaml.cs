@@ -143,13 +143,14 @@ namespace WritingHelper.Views
             ((Button)sender).BorderThickness = new Thickness(3, 3, 3, 3);
 
             previousSelection = sender as Button;
-            TextBox customWordCount = (sender as Button).Content as TextBox;
+            // A preset's content is its number as text; Option5 holds the custom box in a Border.
+            string wordCountText = (sender as Button).Content is Border ? CustomWordCount.Text : (sender as Button).Content as string;
 
-            if (customWordCount != null)
+            if (wordCountText != null)
             {
                 try
                 {
-                    Globals.ProjectData.WordCount = Int32.Parse(customWordCount.Text.Trim(), CultureInfo.InvariantCulture);
+                    Globals.ProjectData.WordCount = Int32.Parse(wordCountText.Trim(), CultureInfo.InvariantCulture);
                     if (WordCount_Changed != null)
                         WordCount_Changed(this, EventArgs.Empty);
                 }

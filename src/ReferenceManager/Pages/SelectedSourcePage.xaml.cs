@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
-using WritingHelper.ReferenceManager.Commands;
 
 namespace WritingHelper.ReferenceManager.Pages
 {

@@ -7,6 +7,7 @@
   using ReferenceManagerDll;
   
   using WritingHelper.Models;
+  using SourceType = ReferenceManagerDll.SourceType;
   
   namespace WritingHelper.ReferenceManager.Pages
   {

@@ -20,6 +20,7 @@ namespace WritingHelper.Views.SourceCreation
             InitializeComponent();
             SourceObject = Source;
             Globals.ProjectData.Sources.Add(SourceObject);
+            DataContext = new ViewModels.SourceViewModel();
         }
 
         #region control functions

@@ -17,6 +17,8 @@ namespace WritingHelper.Views.SourceCreation
             Source = source;
             InitializeComponent();
             this.Icon = Globals.MainWindow.Icon;
+            // The metadata controls compare edits with the SourceViewModel's copy of the sources.
+            DataContext = new ViewModels.SourceViewModel();
         }
 
         /// <summary>

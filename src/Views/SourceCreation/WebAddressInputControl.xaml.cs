@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using Patagames.Pdf.Wpf;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -178,7 +177,7 @@ namespace WritingHelper.Views.SourceCreation
             // Must match the output path used for the conversion above.
             var path = (Globals.SourceSavePath + title + ".pdf");
 
-            Globals.PdfViewerVM.OpenFile(path, PasswordRequired: false, SourceCreationRequired: true);
+            Globals.PdfViewerVM.OpenFile(path, false, true);
 
             SourceDataCreationViewModel.Website(url, HtmlToConvert);
 
@@ -263,6 +262,9 @@ namespace WritingHelper.Views.SourceCreation
             var txtbox = sender as TextBox;
 
             txtbox.Focus();
+
+            // The control has no Closing event of its own; it follows its window's.
+            Window.GetWindow(this).Closing += Window_Closing;
         }
     }
 }

@@ -16,6 +16,7 @@ namespace WritingHelper.Views.SourceCreation
             // The source joins the project as soon as the control is built, before Save is
             // pressed.
             Globals.ProjectData.Sources.Add(SourceObject);
+            DataContext = new ViewModels.SourceViewModel();
         }
         private void SaveBtn_Click(object sender, RoutedEventArgs e)
         {
