@@ -33,7 +33,7 @@ namespace WritingHelper.Properties
         public Settings()
         {
             ProjectPath = "";
-            WritingHelperWebAddress = "https://www.writinghelper.app";
+            WritingHelperWebAddress = "http://localhost/";
         }
 
         public string ProjectPath { get; set; }

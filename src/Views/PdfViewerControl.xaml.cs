@@ -210,6 +210,12 @@ namespace WritingHelper.Views
             runAndFollowDocument(() => pdfViewModel.OpenFile());
         }
 
+        private void WebBtn_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            // The web page's closing handlers set DialogResult, so the window is shown as a dialog.
+            new SourceCreation.WebSourceCreationWindow { Owner = Globals.MainWindow }.ShowDialog();
+        }
+
         private void SaveBtn_MouseUp(object sender, MouseButtonEventArgs e)
         {
             pdfViewModel.SaveFile(true);
