@@ -71,5 +71,32 @@ namespace WritingHelper.Tests
             Assert.Same(level4, task.getParentSection());
             Assert.Null(new SectionModel().getParent());
         }
+
+        [Fact]
+        public void CopiedSnippetStaysInItsTaskWithItsOwnHighlight()
+        {
+            SectionModel root = Root();
+            TaskModel task = new TaskModel { Content = "Read" };
+            root.Tasks.Add(task);
+            SourceModel source = new SourceModel { ID = System.Guid.NewGuid() };
+            HighlightModel highlight = new HighlightModel { Content = "marked words" };
+            source.Highlights.Add(highlight);
+            Globals.ProjectData.Sources.Add(source);
+            SnippetModel snippet = new SnippetModel { Content = "marked words", RewordedContent = "my words", HasBeenReworded = true, IsQuote = false, SourceID = source.ID, HighlightID = highlight.HightlightID };
+            highlight.AssociatedSnippetGuids.Add(snippet.SnippetID);
+            task.Snippets.Add(snippet);
+
+            SnippetModel copy = snippet.clone();
+
+            Assert.Equal(new[] { snippet, copy }, task.Snippets);
+            Assert.NotEqual(snippet.SnippetID, copy.SnippetID);
+            Assert.Equal("my words", copy.RewordedContent);
+            Assert.True(copy.HasBeenReworded);
+            // Each snippet keeps a highlight of its own in the source.
+            Assert.Equal(2, source.Highlights.Count);
+            Assert.NotEqual(highlight.HightlightID, copy.HighlightID);
+            Assert.Equal(new[] { snippet.SnippetID }, highlight.AssociatedSnippetGuids);
+            Assert.Equal(new[] { copy.SnippetID }, source.Highlights[1].AssociatedSnippetGuids);
+        }
     }
 }
