@@ -43,6 +43,8 @@ namespace WritingHelper.Views.SourceCreation
         private void SourceMetadataControl_Loaded(object sender, RoutedEventArgs e)
         {
             MetadataFields.Source = this.SourceObject;
+            // The control has no Closing event of its own; it follows its window's.
+            Window.GetWindow(this).Closing += window_Closing;
         }
 
         private void updateSelectedSource() {
