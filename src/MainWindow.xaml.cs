@@ -116,6 +116,11 @@ namespace WritingHelper
         public void refreshContentControl(string name)
         {
             UserControl oldContent = getContentByName(name);
+            // The old viewer saves and lets go of its PDF, which the new viewer may open again.
+            if (oldContent == Sources)
+            {
+                Sources.pdfViewModel.CloseFile(null);
+            }
             int index = ContentGrid.Children.IndexOf(oldContent);
             UserControl newContent = createContent(name);
             newContent.Visibility = oldContent.Visibility;
@@ -247,8 +252,9 @@ namespace WritingHelper
             {
                 refreshProjectContent();
             }
-            else
+            else if (currentContent.Visibility != Visibility.Visible)
             {
+                // Open hid the screens before it failed; a cancelled dialog leaves the project on show.
                 showWelcome();
             }
         }

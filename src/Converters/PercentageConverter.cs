@@ -17,8 +17,13 @@ namespace WritingHelper.Converters
             { return null; }
 
             double valueToCheck = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
-            // WordCountBar builds the parameter with double.ToString(), in the current culture.
-            double valuePercentage = System.Convert.ToDouble(parameter.ToString(), CultureInfo.CurrentCulture);
+            // WordCountBar builds the parameter with double.ToString(), in the current culture;
+            // the views' XAML writes it in invariant form ("13.4375").
+            double valuePercentage;
+            if (!double.TryParse(parameter.ToString(), NumberStyles.Float, CultureInfo.CurrentCulture, out valuePercentage))
+            {
+                valuePercentage = System.Convert.ToDouble(parameter.ToString(), CultureInfo.InvariantCulture);
+            }
             if (double.IsNaN(valuePercentage) || double.IsInfinity(valuePercentage))
             { return 0.0; }
             return valueToCheck * (valuePercentage / 100);

@@ -105,6 +105,7 @@ namespace WritingHelper.ViewModels
                 Globals.ProjectInfoVM.ReferenceStyle = "";
 
                 Globals.ProjectData.WrittenWordCount = 0;
+                Globals.ProjectData.Keywords = new ObservableCollection<string>();
 
                 Globals.ProjectData.Sections = new ObservableCollection<SectionModel>
                 {
@@ -810,6 +811,7 @@ namespace WritingHelper.ViewModels
             Globals.ProjectData.ProjectTitle = LoadedProject.ProjectTitle;
             Globals.ProjectData.ProjectShortTitle = LoadedProject.ProjectShortTitle;
             Globals.ProjectData.Sections = LoadedProject.Sections;
+            Globals.ProjectData.Keywords = LoadedProject.Keywords;
 
             Globals.ProjectInfoVM.ProjectTitle = LoadedProject.ProjectTitle;
             Globals.ProjectInfoVM.ProjectShortTitle = LoadedProject.ProjectShortTitle;
