@@ -882,7 +882,7 @@ namespace WritingHelper.ViewModels
         {
             if (Globals.ProjectData.HasInternetConnection() == false)
             {
-                Globals.Settings.OA_SessionDurationMinutes.Add((DateTime.UtcNow - Process.GetCurrentProcess().StartTime.ToUniversalTime()).Minutes);
+                Globals.Settings.OA_SessionDurationMinutes.Add((int)(DateTime.UtcNow - Process.GetCurrentProcess().StartTime.ToUniversalTime()).TotalMinutes);
             }
             else
             {

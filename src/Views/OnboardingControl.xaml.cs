@@ -170,15 +170,13 @@ namespace WritingHelper.Views
                 }
                 else
                 {
-                    NextButton.IsEnabled = true;
+                    NextButton.IsEnabled = this.MediaPathList.Count > 1;
                     BackButton.IsEnabled = false;
                 }
             }
 
             if (CurrentTabIndex > 0)
             {
-                // With a single page, index 0 never gets here, so Next stays enabled on the only
-                // page.
                 if (CurrentTabIndex == this.MediaPathList.Count - 1)
                 {
                     NextButton.IsEnabled = false;

@@ -1110,8 +1110,10 @@ namespace WritingHelper.Views
             }
             else
             {
-                // With the button up, stray adorners from an earlier drag are removed.
+                // With the button up, stray adorners are removed and the hover menu adorner is
+                // drawn for the row under the pointer.
                 removeRowAdorners("");
+                applyMenuAdorner(sender as FrameworkElement, e.GetPosition(sender as FrameworkElement));
             }
             // Left unhandled so other mouse-move handlers still receive the event.
             e.Handled = false;
