@@ -223,6 +223,11 @@ namespace WritingHelper.Views
         // Ensure the Metadata Source is set correctly
         private void updateMetadataSource()
         {
+            // The details read the project's sources through a SourceViewModel, not the snippet
+            // they would inherit, as PdfViewerControl.updateMetadataSource does.
+            ViewModels.SourceViewModel sourceViewModel = new ViewModels.SourceViewModel();
+            MetadataTypeSelector.DataContext = sourceViewModel;
+            MetadataFields.DataContext = sourceViewModel;
             // Sources are set before updateSource so each child reads the current snippet, null
             // included.
             MetadataTypeSelector.SnippetSource = SourceSnippet;

@@ -764,7 +764,7 @@ namespace WritingHelper.ReferenceManager.Pages
 			if (DateTime.TryParseExact(dateTextBox.Text, CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, 
 									CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result) == true) 
 			{
-				((dateTextBox.TemplatedParent as FrameworkElement).TemplatedParent as DatePicker).SelectedDate = result;
+				(dateTextBox.TemplatedParent as DatePicker).SelectedDate = result;
 			}
 
 			// Shading follows the "PublishDate" key in ModifiedFields, which the
