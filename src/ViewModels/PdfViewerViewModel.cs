@@ -387,7 +387,7 @@ public class PdfViewerViewModel : ViewModelBase
             if (PdfViewer.Document != null && string.IsNullOrEmpty(PdfViewer.SelectedText))
             {
                 // The position of the mouse cursor
-                System.Windows.Point p = PdfViewer.ClientToPage(PdfViewer.CurrentIndex, PdfViewer.PageToClient(PdfViewer.CurrentIndex, new System.Windows.Point(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y)));
+                System.Windows.Point p = PdfViewer.ClientToPage(PdfViewer.CurrentIndex, PdfViewer.PointFromScreen(new System.Windows.Point(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y)));
 
                 // The 10 by 10 values are the tolerance for hit-testing a character near the
                 // point. -1 means no character was found.
@@ -585,7 +585,7 @@ public class PdfViewerViewModel : ViewModelBase
                     float rectBottom = PdfViewer.CurrentPage.Annots[i].Rectangle.bottom;
                     float rectLeft = PdfViewer.CurrentPage.Annots[i].Rectangle.left;
                     Point cursorPos = new System.Windows.Point(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
-                    Point pdfPos = PdfViewer.ClientToPage(PdfViewer.CurrentIndex, PdfViewer.PageToClient(PdfViewer.CurrentIndex, cursorPos));
+                    Point pdfPos = PdfViewer.ClientToPage(PdfViewer.CurrentIndex, PdfViewer.PointFromScreen(cursorPos));
                     if (pdfPos.Y < rectTop && pdfPos.Y > rectBottom && pdfPos.X > rectLeft && pdfPos.X < rectRight)
                     {
                         UpdatePageUI(true);

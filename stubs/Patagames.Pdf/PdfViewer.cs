@@ -1,11 +1,17 @@
 // Stand-in for the Pdfium.Net SDK's WPF viewer, which is not served here. PdfViewer is a plain
-// WPF control that draws no page: it holds the loaded document (read and written by PdfPig and
-// PDFsharp, see PdfDocument.cs) and the viewer state the program sets and reads: current page,
-// text selection, zoom and modes. Its page layout is a single-page view: the current page at the
-// top left corner of the control, Zoom * 96/72 device-independent pixels to the point.
+// WPF control that renders no page content: it holds the loaded document (read and written by
+// PdfPig and PDFsharp, see PdfDocument.cs) and the viewer state the program sets and reads:
+// current page, text selection, zoom and modes. Its page layout is a single-page view: the current
+// page at the top left corner of the control, Zoom * 96/72 device-independent pixels to the point,
+// drawn as a plain white rectangle so that it takes the mouse. With the select tool, a left-button
+// drag selects the text from the character under the press to the one under the pointer, and a
+// click without a drag deselects; the wheel and PageUp/PageDown turn the pages. Loading a
+// document always raises CurrentPageChanged.
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 using Patagames.Pdf.Enums;
 
 namespace Patagames.Pdf.Net.Controls.Wpf
@@ -50,6 +56,10 @@ namespace Patagames.Pdf.Net.Controls.Wpf
         private const double PixelsPerPoint = 96.0 / 72.0;
         private int currentIndex;
         private float zoom = 1;
+        private SizeModes sizeMode = SizeModes.FitToWidth;
+        // The character under the left-button press, -1 when none; and whether a drag selected.
+        private int pressedChar = -1;
+        private bool dragSelected;
 
         /// <summary>Raised when SelectText or DeselectText changes the selection.</summary>
         public event EventHandler SelectionChanged;
@@ -68,6 +78,7 @@ namespace Patagames.Pdf.Net.Controls.Wpf
                 {
                     currentIndex = value;
                     CurrentPageChanged?.Invoke(this, EventArgs.Empty);
+                    InvalidateVisual();
                 }
             }
         }
@@ -80,7 +91,11 @@ namespace Patagames.Pdf.Net.Controls.Wpf
 
         public MouseModes MouseMode { get; set; } = MouseModes.SelectTextTool;
 
-        public SizeModes SizeMode { get; set; } = SizeModes.FitToWidth;
+        public SizeModes SizeMode
+        {
+            get => sizeMode;
+            set { sizeMode = value; InvalidateVisual(); }
+        }
 
         public ViewModes ViewMode { get; set; }
 
@@ -104,14 +119,16 @@ namespace Patagames.Pdf.Net.Controls.Wpf
                 }
                 return zoom;
             }
-            set => zoom = value;
+            set { zoom = value; InvalidateVisual(); }
         }
 
         public void LoadDocument(string path)
         {
             Document = PdfDocument.Load(path);
-            CurrentIndex = 0;
+            currentIndex = 0;
+            CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             DeselectText();
+            InvalidateVisual();
         }
 
         public void CloseDocument()
@@ -119,6 +136,7 @@ namespace Patagames.Pdf.Net.Controls.Wpf
             Document?.Dispose();
             Document = null;
             DeselectText();
+            InvalidateVisual();
         }
 
         /// <summary>
@@ -198,6 +216,84 @@ namespace Patagames.Pdf.Net.Controls.Wpf
             Rect rect = CalcActualRect(pageIndex);
             double scale = Zoom * PixelsPerPoint;
             return new Point(rect.Left + pagePoint.X * scale, rect.Top + (Document.Pages[pageIndex].Height - pagePoint.Y) * scale);
+        }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            if (Document != null)
+            {
+                drawingContext.DrawRectangle(Brushes.White, null, CalcActualRect(CurrentIndex));
+            }
+        }
+
+        /// <summary>The current page's character at a point of the control, -1 for none.</summary>
+        private int charIndexAt(Point clientPoint)
+        {
+            Point pagePoint = ClientToPage(CurrentIndex, clientPoint);
+            return CurrentPage.Text.GetCharIndexAtPos((float)pagePoint.X, (float)pagePoint.Y, 10, 10);
+        }
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            if (Document != null && MouseMode == MouseModes.SelectTextTool)
+            {
+                pressedChar = charIndexAt(e.GetPosition(this));
+                dragSelected = false;
+                CaptureMouse();
+            }
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (IsMouseCaptured && e.LeftButton == MouseButtonState.Pressed && pressedChar > -1)
+            {
+                int pointerChar = charIndexAt(e.GetPosition(this));
+                if (pointerChar > -1 && (pointerChar != pressedChar || dragSelected))
+                {
+                    SelectText(CurrentIndex, Math.Min(pressedChar, pointerChar), CurrentIndex, Math.Max(pressedChar, pointerChar) + 1);
+                    dragSelected = true;
+                }
+            }
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (IsMouseCaptured)
+            {
+                ReleaseMouseCapture();
+                if (!dragSelected)
+                {
+                    DeselectText();
+                }
+            }
+        }
+
+        protected override void OnMouseWheel(MouseWheelEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            if (Document != null)
+            {
+                turnPage(e.Delta > 0 ? -1 : 1);
+                e.Handled = true;
+            }
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (Document != null && (e.Key == Key.PageUp || e.Key == Key.PageDown))
+            {
+                turnPage(e.Key == Key.PageUp ? -1 : 1);
+                e.Handled = true;
+            }
+        }
+
+        private void turnPage(int step)
+        {
+            CurrentIndex = Math.Max(0, Math.Min(Document.Pages.Count - 1, CurrentIndex + step));
         }
     }
 }
