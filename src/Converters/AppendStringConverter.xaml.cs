@@ -20,7 +20,7 @@
 
         string reconstructed = "";
 
-        if (values[0] != null)
+        if (values[0] != null && values[0] != DependencyProperty.UnsetValue)
         {
           reconstructed = firstParameter + (string)(values[0]) + secondParameter;
         }
@@ -31,7 +31,7 @@
 
         // An empty value gives "" rather than a bare prefix and suffix; a null value skips the
         // append above but still passes this check.
-        if ((string)values[0] != "")
+        if ((values[0] as string) != "")
         {
           return reconstructed;
         }
