@@ -16,7 +16,7 @@ namespace WritingHelper.Converters.OperatorConverters
             if (value == null)
             { return null; }
 
-            double valueToDecrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToDecrease = System.Convert.ToDouble(System.Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 
             double decreasingFactor = System.Convert.ToDouble(parameter.ToString(), CultureInfo.InvariantCulture);
 
