@@ -15,7 +15,7 @@ namespace WritingHelper.Converters.OperatorConverters
             if (value == null)
             { return null; }
 
-            double valueToIncrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToIncrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             // The parameter must be numeric text under invariant culture; a missing parameter
             // throws.
             double increasingFactor = System.Convert.ToDouble(parameter.ToString(), CultureInfo.InvariantCulture);
