@@ -20,7 +20,7 @@ namespace WritingHelper.Converters.OperatorConverters
             // value = value to decrease
             // parameter -> със '|' се разделя: {левия - за кой отстъп е възможно да го увеличиш/намалиш} | {първият отстъп от марджина}
 
-            double valueToDecrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToDecrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
 
             // Example: "Top|0,20,0,0" with 5 gives 0,15,0,0. Results can go negative; nothing
             // clamps them.
