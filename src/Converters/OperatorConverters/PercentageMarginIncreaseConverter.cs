@@ -19,7 +19,7 @@ namespace WritingHelper.Converters.OperatorConverters
             // value = value to increase
             // parameter -> със '|' се разделя:  {процетът от value с която се увличава} | {левия - за кой отстъп е възможно да го увеличиш/намалиш} | {първият отстъп от марджина}
 
-            double valueToIncrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToIncrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             // The parameter must have three bar-separated parts, in this order.
             string[] parts = ((parameter as string).Split('|'));
 
