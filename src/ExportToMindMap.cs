@@ -1611,7 +1611,7 @@ namespace WritingHelper
 
         /// <summary>
         /// Hand-built JSON: node 0 is the document title with the child ids 1..N, and each child
-        /// lists 0 as its parent. Titles are inserted as they are, without JSON escaping.
+        /// lists 0 as its parent. Titles are JSON-escaped before they are inserted.
         /// </summary>
         public string CreateStructureMapperMap(List<string> nodes)
         {
@@ -1629,9 +1629,9 @@ namespace WritingHelper
 
             int currentNodeId = 0;
 
-            xmindJSON = xmindJSON + "{\"docTitle\":\"" + DocTitle + "\",\"nodes\":{";
+            xmindJSON = xmindJSON + "{\"docTitle\":\"" + EscapeJson(DocTitle) + "\",\"nodes\":{";
 
-            xmindJSON = xmindJSON + "\"" + currentNodeId + "\":{\"title\":\"" + DocTitle + "\",\"titleImage\":\"\",\"audio\":[],\"colour\":\"#172b4d\",\"sourceTitle\":null,\"sourcePath\":null,\"sourceCaptureDate\":null,\"font\":{\"name\":\"Open Sans, sans-serif\",\"size\":20,\"bold\":false,\"italic\":false,\"underline\":false},";
+            xmindJSON = xmindJSON + "\"" + currentNodeId + "\":{\"title\":\"" + EscapeJson(DocTitle) + "\",\"titleImage\":\"\",\"audio\":[],\"colour\":\"#172b4d\",\"sourceTitle\":null,\"sourcePath\":null,\"sourceCaptureDate\":null,\"font\":{\"name\":\"Open Sans, sans-serif\",\"size\":20,\"bold\":false,\"italic\":false,\"underline\":false},";
 
             xmindJSON += "\"cIds\":[";
 
@@ -1640,9 +1640,9 @@ namespace WritingHelper
                 currentNodeId++;
                 xmindJSON += currentNodeId.ToString();
 
-                // IndexOf finds the first match, so a duplicate title makes an earlier duplicate
-                // look non-final and adds a comma; only the last distinct occurrence decides.
-                if (nodes.IndexOf(node) < nodes.Count - 1)
+                // The running id decides whether this is the last entry, so duplicate titles
+                // do not affect the separators.
+                if (currentNodeId < nodes.Count)
                 {
                     xmindJSON += ",";
                 }
@@ -1654,9 +1654,9 @@ namespace WritingHelper
 
             foreach (string node in nodes)
             {
-                xmindJSON = xmindJSON + "\"" + currentNodeId.ToString() + "\":{\"title\":\"" + node + "\",\"titleImage\":\"\",\"audio\":[],\"colour\":\"#395991\",\"sourceTitle\":null,\"sourcePath\":null,\"sourceCaptureDate\":null,\"font\":{\"name\":\"Open Sans, sans-serif\",\"size\":17,\"bold\":false,\"italic\":false,\"underline\":false},\"cIds\":[],\"pIds\":[0]}";
+                xmindJSON = xmindJSON + "\"" + currentNodeId.ToString() + "\":{\"title\":\"" + EscapeJson(node) + "\",\"titleImage\":\"\",\"audio\":[],\"colour\":\"#395991\",\"sourceTitle\":null,\"sourcePath\":null,\"sourceCaptureDate\":null,\"font\":{\"name\":\"Open Sans, sans-serif\",\"size\":17,\"bold\":false,\"italic\":false,\"underline\":false},\"cIds\":[],\"pIds\":[0]}";
 
-                if (nodes.IndexOf(node) < nodes.Count - 1)
+                if (currentNodeId < nodes.Count)
                 {
                     xmindJSON += ",";
                 }
@@ -1672,7 +1672,7 @@ namespace WritingHelper
             {
                 xmindJSON = xmindJSON + "{\"" + currentNodeId.ToString() + "\":[]}";
 
-                if (nodes.IndexOf(node) < nodes.Count - 1)
+                if (currentNodeId < nodes.Count)
                 {
                     xmindJSON += ",";
                 }
@@ -1683,6 +1683,34 @@ namespace WritingHelper
             xmindJSON += "]}]}";
 
             return xmindJSON;
+        }
+
+        private string EscapeJson(string input)
+        {
+            if (input == null)
+            {
+                return "";
+            }
+
+            StringBuilder sb = new StringBuilder();
+
+            foreach (char c in input)
+            {
+                if (c == '\\' || c == '"')
+                {
+                    sb.Append('\\').Append(c);
+                }
+                else if (c < 0x20)
+                {
+                    sb.Append("\\u").Append(((int)c).ToString("x4"));
+                }
+                else
+                {
+                    sb.Append(c);
+                }
+            }
+
+            return sb.ToString();
         }
         #endregion
 
@@ -1727,7 +1755,7 @@ namespace WritingHelper
                 // The FileName set in the initializer replaces the one passed to the constructor,
                 // so the executable is launched with the file's name as its argument, run from the
                 // file's folder.
-                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(FilePath) { Arguments = Path.GetFileName(FilePath), UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(FilePath), FileName = ExecutablePath, Verb = "OPEN" };
+                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(FilePath) { Arguments = "\"" + Path.GetFileName(FilePath) + "\"", UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(FilePath), FileName = ExecutablePath, Verb = "OPEN" };
                 
                 // Assigning above mensioned properties to process
                 process.StartInfo = startInfo;
