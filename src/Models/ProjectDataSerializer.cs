@@ -123,8 +123,9 @@ namespace WritingHelper.Models
                     if (data != null)
                     {
 
-                        // The backup is deleted once it loads, so the next save has no older copy
-                        // to fall back to.
+                        // The loaded backup is copied over the main file before it is deleted,
+                        // so the good copy stays on disk.
+                        File.Copy(backupPath, filePath, true);
                         File.Delete(backupPath);
                         return data;
                     }
