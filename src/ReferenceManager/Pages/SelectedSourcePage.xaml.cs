@@ -85,7 +85,7 @@ namespace WritingHelper.ReferenceManager.Pages
 		public string SourceURL
 		{
 			get { return SelectedReferenceManagerSourceData.URL; }
-			set { SelectedReferenceManagerSourceData.URL = value; UpdateModifiedList("URL"); }
+			set { SelectedReferenceManagerSourceData.URL = value; UpdateModifiedList("WebsiteUrl"); }
 		}
 
 		public string SourceEdition
@@ -121,7 +121,7 @@ namespace WritingHelper.ReferenceManager.Pages
 		public string SourceConferenceLocation
 		{ 
 			get { return SelectedReferenceManagerSourceData.ConferenceLocation; }
-			set { SelectedReferenceManagerSourceData.ConferenceLocation = value; UpdateModifiedList("ConferenceLocation"); }
+			set { SelectedReferenceManagerSourceData.ConferenceLocation = value; UpdateModifiedList("SourceLocation"); }
 		}
 
 		public string SourcePagesUsed
@@ -139,7 +139,7 @@ namespace WritingHelper.ReferenceManager.Pages
 		public string SourceVolume
 		{ 
 			get { return SelectedReferenceManagerSourceData.Volume; }
-			set { SelectedReferenceManagerSourceData.Volume = value; UpdateModifiedList("Volume"); }
+			set { SelectedReferenceManagerSourceData.Volume = value; UpdateModifiedList("JournalVolume"); }
 		}
 
 		public ObservableCollection<String> SourceAuthors
