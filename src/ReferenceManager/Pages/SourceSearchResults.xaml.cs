@@ -93,7 +93,16 @@
 
         // Later pages go through the same type filter, so one click may add anywhere from zero to
         // ten items.
-        List<SourceItem> sourceItems = await ReferenceManagerDll.ReferenceManager.GetReferenceData(ApplicationID, SearchQuery, Offset);
+        List<SourceItem> sourceItems;
+        try
+        {
+          sourceItems = await ReferenceManagerDll.ReferenceManager.GetReferenceData(ApplicationID, SearchQuery, Offset);
+        }
+        catch (OperationCanceledException)
+        {
+          Offset -= 10;
+          return;
+        }
 
         //No results Found
         if (sourceItems == null)
@@ -158,13 +167,22 @@
         NavigationService.Navigate(loadingPage);
 
         //Get the Reference data and store them
-        List<SourceItem> sourceItems = await ReferenceManagerDll.ReferenceManager.GetReferenceData(ApplicationID, input, 0);
+        List<SourceItem> sourceItems;
+        try
+        {
+          sourceItems = await ReferenceManagerDll.ReferenceManager.GetReferenceData(ApplicationID, input, 0);
+        }
+        catch (OperationCanceledException)
+        {
+          loadingPage.NavigateTo(this);
+          return;
+        }
 
         //No results Found
         if (sourceItems == null)
         {
-          // On a null result this returns without navigating away, so the loading page stays on
-          // screen.
+          // On a null result the results page is shown empty, with its no-results text.
+          loadingPage.NavigateTo(new SourceSearchResults(input, new List<SourceItem>(), SearchType));
           return; //Exit out
         }
 
