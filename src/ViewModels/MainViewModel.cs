@@ -743,12 +743,14 @@ namespace WritingHelper.ViewModels
                 if (newProject == false)
                 {
                     File.Copy(tempFileName, CWPFolderLocation + @"\" + Path.GetFileName(tempFileName));
+                    NewProject.Path = CWPFolderLocation + @"\" + Path.GetFileName(tempFileName);
                     Globals.recentProjects.Add(NewProject);
                     Globals.Settings.addToProjectLocations(CWPFolderLocation + @"\" + Path.GetFileName(tempFileName));
                 }
                 else
                 {
                     File.Copy(tempFileName, TempCWPFileLocation);
+                    NewProject.Path = TempCWPFileLocation;
                     Globals.recentProjects.Add(NewProject);
                     Globals.Settings.addToProjectLocations(TempCWPFileLocation);
                 }
