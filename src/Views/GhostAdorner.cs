@@ -268,8 +268,8 @@ namespace WritingHelper.Views
                 {
                     SectionModel specificData = (AdornedElement as FrameworkElement).DataContext as SectionModel;
 
-                    // Assumes Sections has at least three entries, otherwise the index throws.
-                    if (Globals.ProjectData.Sections[2] == specificData)
+                    // Only checked when Sections has at least three entries.
+                    if (Globals.ProjectData.Sections.Count > 2 && Globals.ProjectData.Sections[2] == specificData)
                     {
                         offset.Y -= 8;
                     }
