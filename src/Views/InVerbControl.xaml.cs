@@ -457,7 +457,15 @@ namespace WritingHelper.Views
         private void tabCloseButton_MouseUp(object sender, MouseButtonEventArgs e)
         {
             // The tab's DataContext is the Word to remove. Rebinding makes the tab disappear.
-            UserAddedVerbs.Remove((sender as FrameworkElement).DataContext as Word);
+            Word closedWord = (sender as FrameworkElement).DataContext as Word;
+            UserAddedVerbs.Remove(closedWord);
+            if (closedWord != null && selectedVerb != null && selectedVerb.WordText == closedWord.WordText)
+            {
+                // The first remaining tab takes the selection, as VerbTab_Loaded needs one while
+                // tabs are shown; with none left, nothing is selected.
+                selectedVerb = InstructionalVerbs.Union(UserAddedVerbs).FirstOrDefault();
+                selectedVerbDefinitions = selectedVerb == null ? null : getAllDefinitions(selectedVerb);
+            }
             updateVerbList(true);
         }
     }
