@@ -152,8 +152,8 @@ namespace WritingHelper.Views
                             selectedSectionModel.getParent(ProjectProperty) as SectionModel;
 
                             // For a nested section, tasks go to the sibling just above it. If it
-                            // is the first child, they go to its parent. Child sections are not
-                            // moved in this branch.
+                            // is the first child, they go to its parent. Child sections move up
+                            // into the parent, in the removed section's place.
                             SectionModel currentSection;
 
                             if (section.ChildSections.IndexOf(selectedSectionModel) > 0)
@@ -167,6 +167,13 @@ namespace WritingHelper.Views
                             foreach (TaskModel task in selectedSectionModel.Tasks)
                             {
                                 currentSection.Tasks.Add(task);
+                            }
+
+                            int insertIndex = section.ChildSections.IndexOf(selectedSectionModel) + 1;
+                            foreach (SectionModel childSection in selectedSectionModel.ChildSections)
+                            {
+                                childSection.Colour = section.Colour;
+                                section.ChildSections.Insert(insertIndex++, childSection);
                             }
 
                         }
