@@ -47,47 +47,44 @@ namespace WritingHelper.Views
         // Remove adorners from all currently adorned items.
         public void removeRowAdorners(string adornerName)
         {
-            for (int x = 0; x < AdornerLayers_Rows.Count; x++)
+            for (int x = AdornerLayers_Rows.Count - 1; x >= 0; x--)
             {
                 AdornerLayer layer = AdornerLayers_Rows[x];
 
-                for (int y = 0; y < AdornedItems_Rows.Count; y++)
+                FrameworkElement row = AdornedItems_Rows[x];
+
+                Adorner[] listOfAdorners = layer.GetAdorners(row);
+                if (listOfAdorners != null)
                 {
-                    FrameworkElement row = AdornedItems_Rows[y];
-
-                    Adorner[] listOfAdorners = layer.GetAdorners(row);
-                    if (listOfAdorners != null)
+                    foreach (Adorner adorner in listOfAdorners)
                     {
-                        foreach (Adorner adorner in listOfAdorners)
+                        if (adornerName == "")
                         {
-                            if (adornerName == "")
-                            {
-                                layer.Remove(adorner);
-                            }
-                            else if (adorner.Name == adornerName)
-                            {
-                                layer.Remove(adorner);
-                            }
-
-                            if (adornerName == "rowGhostAdorner" || adornerName == "")
-                            {
-                                if (dragRowAdorner != null)
-                                {
-                                    dragRowAdorner_Layer.Remove(dragRowAdorner);
-                                    dragRowAdorner = null;
-                                    dragRowAdorner_Layer = null;
-                                }
-                            }
+                            layer.Remove(adorner);
+                        }
+                        else if (adorner.Name == adornerName)
+                        {
+                            layer.Remove(adorner);
                         }
 
-                        // When a row has no adorners left, its layer and row entries are dropped.
-                        // GetAdorners returns null for an element with no adorners.
-                        listOfAdorners = layer.GetAdorners(row);
-                        if (listOfAdorners == null)
+                        if (adornerName == "rowGhostAdorner" || adornerName == "")
                         {
-                            AdornerLayers_Rows.RemoveAt(x);
-                            AdornedItems_Rows.RemoveAt(y);
+                            if (dragRowAdorner != null)
+                            {
+                                dragRowAdorner_Layer.Remove(dragRowAdorner);
+                                dragRowAdorner = null;
+                                dragRowAdorner_Layer = null;
+                            }
                         }
+                    }
+
+                    // When a row has no adorners left, its layer and row entries are dropped.
+                    // GetAdorners returns null for an element with no adorners.
+                    listOfAdorners = layer.GetAdorners(row);
+                    if (listOfAdorners == null)
+                    {
+                        AdornerLayers_Rows.RemoveAt(x);
+                        AdornedItems_Rows.RemoveAt(x);
                     }
                 }
             }
