@@ -186,11 +186,11 @@ namespace WritingHelper.Views
                     {
                         if (!copy)
                         {
-                            moveTask(sourceRowTask, null, targetRowTask, parentSection, position, true);
+                            moveTask(sourceRowTask, targetRowSnippet, targetRowTask, targetRowSection, position, true);
                         }
                         else
                         {
-                            moveTask(sourceRowTask.clone(), null, targetRowTask, parentSection, position, true);
+                            moveTask(sourceRowTask.clone(), targetRowSnippet, targetRowTask, targetRowSection, position, true);
                         }
                     }
                 }
@@ -201,11 +201,11 @@ namespace WritingHelper.Views
                     {
                         if (!copy)
                         {
-                            moveTask(sourceRowTask, null, parentTask, targetRowSection, position, true);
+                            moveTask(sourceRowTask, targetRowSnippet, parentTask, targetRowSection, position, true);
                         }
                         else
                         {
-                            moveTask(sourceRowTask.clone(), null, parentTask, targetRowSection, position, true);
+                            moveTask(sourceRowTask.clone(), targetRowSnippet, parentTask, targetRowSection, position, true);
                         }
                     }
                 }
@@ -387,6 +387,12 @@ namespace WritingHelper.Views
                             foreach (TaskModel t in sourceRowSection.Tasks)
                             {
                                 section.Tasks.Add(t);
+                            }
+                            // Its child sections move up to its parent, in place of it.
+                            int insertAt = parentSection.ChildSections.IndexOf(sourceRowSection) + 1;
+                            foreach (SectionModel cs in sourceRowSection.ChildSections)
+                            {
+                                parentSection.ChildSections.Insert(insertAt++, cs);
                             }
                         }
                     }
