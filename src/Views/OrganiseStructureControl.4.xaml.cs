@@ -892,8 +892,15 @@ namespace WritingHelper.Views
 
                         }
                    
-                        // Removing the section drops any child sections it still had. Only its
-                        // tasks and snippets are carried over.
+                        // Any child sections it still had move up to take its place in the parent.
+                        // Its tasks and snippets are carried over to the new task.
+                        int childIndex = parent.ChildSections.IndexOf(section) + 1;
+                        foreach (SectionModel item in section.ChildSections)
+                        {
+                            item.Colour = parent.Colour;
+                            parent.ChildSections.Insert(childIndex, item);
+                            childIndex++;
+                        }
                         parent.ChildSections.Remove(section);
                         if (subsection.Content == "New Subsection")
                         {
@@ -1089,7 +1096,7 @@ namespace WritingHelper.Views
 
                             foreach(SectionModel item in childSection.ChildSections)
                             {
-                                MessageBox.Show(item.Name);
+                                Console.WriteLine(item.Name);
                             }
                             
                             if(targetRow != null)
