@@ -223,7 +223,8 @@ namespace WritingHelper.Views
                         {
                             //Subsection has been called with section.
 
-                            SectionModel nullSection = getPathToSection(sourceRow.SectionID.ToString())[0];
+                            SectionModel nullSection = sourceRow.getParent(ProjectProperty) as SectionModel;
+                            SectionModel topSection = getPathToSection(sourceRow.SectionID.ToString())[0];
 
                             //Move lower rows into new section
 
@@ -272,9 +273,9 @@ namespace WritingHelper.Views
                             }
 
                             // The new section goes directly after the top-level ancestor.
-                            if (ProjectProperty.Sections.IndexOf(nullSection) != ProjectProperty.Sections.Count - 1)
+                            if (ProjectProperty.Sections.IndexOf(topSection) != ProjectProperty.Sections.Count - 1)
                             {
-                                ProjectProperty.Sections.Insert(ProjectProperty.Sections.IndexOf(nullSection) + 1, newSection);
+                                ProjectProperty.Sections.Insert(ProjectProperty.Sections.IndexOf(topSection) + 1, newSection);
                             }
                             else
                             {
