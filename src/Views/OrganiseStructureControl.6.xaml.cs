@@ -239,9 +239,16 @@ namespace WritingHelper.Views
 
                                 foreach (TaskModel task in currentSection.Tasks)
                                 {
-                                    // Child sections of a nested section are not moved here; they
-                                    // leave with it when it is removed below.
                                     tasksParent.Tasks.Add(task);
+                                }
+
+                                // Child sections of a nested section move to its parent, in
+                                // its place, before it is removed below.
+                                int childInsertIndex = parent.ChildSections.IndexOf(currentSection);
+                                foreach (SectionModel childsection in currentSection.ChildSections)
+                                {
+                                    childsection.Colour = parent.Colour;
+                                    parent.ChildSections.Insert(childInsertIndex++, childsection);
                                 }
                             }
                         }
@@ -847,6 +854,13 @@ namespace WritingHelper.Views
                                 foreach (TaskModel task in currentSection.Tasks)
                                 {
                                     tasksParent.Tasks.Add(task);
+                                }
+
+                                int childInsertIndex = parent.ChildSections.IndexOf(currentSection);
+                                foreach (SectionModel childsection in currentSection.ChildSections)
+                                {
+                                    childsection.Colour = parent.Colour;
+                                    parent.ChildSections.Insert(childInsertIndex++, childsection);
                                 }
                             }
                         }
