@@ -150,6 +150,7 @@ namespace WritingHelper.Views
                     }
                 }
             }
+            prevHighlightedRows.Clear();
         }
         /// <summary>
         /// Draws a rectangle around a row. Each child Border of the row's StackPanel gets top and
