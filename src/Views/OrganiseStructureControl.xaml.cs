@@ -620,10 +620,8 @@ namespace WritingHelper.Views
                         }
                     }
                     // After the last task comes the section's first child subsection, then the
-                    // next sibling subsection. Failing those, it is the top-level section after
-                    // the parent. That jump climbs only one level, so with deeper nesting it moves
-                    // to the next top-level section after the immediate parent, which may not be a
-                    // top-level section at all.
+                    // next sibling subsection. Failing those, it climbs through the ancestors to
+                    // the first one with a following sibling, or to the next top-level section.
                     if (parentSection.Tasks.IndexOf(targetTask) == parentSection.Tasks.Count - 1)
                     {
                         if (parentSection.ChildSections.Count > 0)
@@ -644,14 +642,7 @@ namespace WritingHelper.Views
                                 }
                                 else
                                 {
-                                    if (ProjectProperty.Sections.IndexOf(parentSection2) == ProjectProperty.Sections.Count - 1)
-                                    {
-                                        return null;
-                                    }
-                                    else
-                                    {
-                                        return ProjectProperty.Sections[ProjectProperty.Sections.IndexOf(parentSection2) + 1];
-                                    }
+                                    return followingSection(parentSection2);
                                 }
                             }
                             else if (parent.ToString().Contains("ProjectDataModel"))
@@ -857,8 +848,8 @@ namespace WritingHelper.Views
                         else
                         {
                             // A subsection with no rows of its own moves on to its next sibling.
-                            // If it is the last sibling, it moves to the top-level section after
-                            // its parent.
+                            // If it is the last sibling, it moves to the row that follows its
+                            // parent's whole subtree.
                             SectionModel parentSection = section.getParent(ProjectProperty) as SectionModel;
                             if (parentSection.ChildSections.IndexOf(section) != parentSection.ChildSections.Count - 1)
                             {
@@ -866,14 +857,7 @@ namespace WritingHelper.Views
                             }
                             else
                             {
-                                if (ProjectProperty.Sections.IndexOf(parentSection) == ProjectProperty.Sections.Count - 1)
-                                {
-                                    return null;
-                                }
-                                else
-                                {
-                                    return ProjectProperty.Sections[ProjectProperty.Sections.IndexOf(parentSection) + 1];
-                                }
+                                return followingSection(parentSection);
                             }
                         }
                     }
@@ -884,6 +868,33 @@ namespace WritingHelper.Views
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Returns the section shown after the whole subtree of the given section: its next
+        /// sibling, else the next sibling of the nearest ancestor that has one, else the next
+        /// top-level section, or null at the end.
+        /// </summary>
+        private object followingSection(SectionModel section)
+        {
+            SectionModel current = section;
+            object parent = current.getParent(ProjectProperty);
+            while (parent.ToString().Contains("SectionModel"))
+            {
+                SectionModel parentSection = parent as SectionModel;
+                int index = parentSection.ChildSections.IndexOf(current);
+                if (index != parentSection.ChildSections.Count - 1)
+                {
+                    return parentSection.ChildSections[index + 1];
+                }
+                current = parentSection;
+                parent = current.getParent(ProjectProperty);
+            }
+            if (ProjectProperty.Sections.IndexOf(current) == ProjectProperty.Sections.Count - 1)
+            {
+                return null;
+            }
+            return ProjectProperty.Sections[ProjectProperty.Sections.IndexOf(current) + 1];
         }
 
         #region Find UI element by Name & Sender
