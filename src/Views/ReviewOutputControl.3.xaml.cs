@@ -1121,30 +1121,36 @@ namespace WritingHelper.Views
                         //Inserting target sections where none exist that we insert
                         if (index == 0)
                         {
-                            // Inserting as a child, the source's descendants are flattened out
-                            // right after it so only one level of children remains, and they take
-                            // the parent's colour. This happens regardless of NestedSubsections.
+                            // Inserting as a child without NestedSubsections, the source's
+                            // descendants are flattened out right after it so only one level of
+                            // children remains, and they take the parent's colour.
                             targetParent.ChildSections.Insert(0, source);
                             int insertDescendantAfterParent = 1;
-                            foreach (var descendantSection in source.getDescendants(source))
+                            if (!NestedSubsections)
                             {
-                                descendantSection.Colour = targetParent.Colour;
-                                targetParent.ChildSections.Insert(insertDescendantAfterParent, descendantSection);
-                                insertDescendantAfterParent += 1;
+                                foreach (var descendantSection in source.getDescendants(source))
+                                {
+                                    descendantSection.Colour = targetParent.Colour;
+                                    targetParent.ChildSections.Insert(insertDescendantAfterParent, descendantSection);
+                                    insertDescendantAfterParent += 1;
+                                }
+                                source.ChildSections.Clear();
                             }
-                            source.ChildSections.Clear();
                         }
                         else
                         {
                             targetParent.ChildSections.Insert(index, source);
                             int insertDescendantAfterParent = index + 1;
-                            foreach (var descendantSection in source.getDescendants(source))
+                            if (!NestedSubsections)
                             {
-                                descendantSection.Colour = targetParent.Colour;
-                                targetParent.ChildSections.Insert(insertDescendantAfterParent, descendantSection);
-                                insertDescendantAfterParent += 1;
+                                foreach (var descendantSection in source.getDescendants(source))
+                                {
+                                    descendantSection.Colour = targetParent.Colour;
+                                    targetParent.ChildSections.Insert(insertDescendantAfterParent, descendantSection);
+                                    insertDescendantAfterParent += 1;
+                                }
+                                source.ChildSections.Clear();
                             }
-                            source.ChildSections.Clear();
                         }
                     }
                     else
