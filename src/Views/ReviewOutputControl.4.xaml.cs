@@ -173,15 +173,15 @@ namespace WritingHelper.Views
 
                 else
                 {
-                    // A subsection. Its later siblings under the top-level ancestor are moved,
-                    // recoloured to match the new section. Note that the sibling lookup uses the
-                    // top-level ancestor's ChildSections, so for deeper nesting dataContext may
-                    // not be found there.
+                    // A subsection. Its later siblings under its direct parent are moved,
+                    // recoloured to match the new section. The new section is placed after the
+                    // top-level ancestor.
                     SectionModel parentTreeSection = getPathToSection(dataContext.SectionID.ToString())[0];
+                    SectionModel siblingParent = dataContext.getParent() as SectionModel;
 
-                    for (int i = parentTreeSection.ChildSections.IndexOf(dataContext) + 1; i < parentTreeSection.ChildSections.Count; i++)
+                    for (int i = siblingParent.ChildSections.IndexOf(dataContext) + 1; i < siblingParent.ChildSections.Count; i++)
                     {
-                        SectionModel a = parentTreeSection.ChildSections[i];
+                        SectionModel a = siblingParent.ChildSections[i];
                         a.Colour = new_section.Colour;
                         foreach (SectionModel sa in a.getDescendants(a))
                         {
@@ -190,10 +190,10 @@ namespace WritingHelper.Views
                         new_section.ChildSections.Add(a);
                     }
 
-                    int parentTreeSectionChildSectionsCount = parentTreeSection.ChildSections.Count;
+                    int parentTreeSectionChildSectionsCount = siblingParent.ChildSections.Count;
                     for (int i = 0; i < parentTreeSectionChildSectionsCount; i++)
                     {
-                        if (i > parentTreeSection.ChildSections.IndexOf(dataContext)) { parentTreeSection.ChildSections.Remove(parentTreeSection.ChildSections[parentTreeSection.ChildSections.IndexOf(dataContext) + 1]); }
+                        if (i > siblingParent.ChildSections.IndexOf(dataContext)) { siblingParent.ChildSections.Remove(siblingParent.ChildSections[siblingParent.ChildSections.IndexOf(dataContext) + 1]); }
                     }
 
                     // With "Bottom" the subsection stays put, but its own snippets and tasks move.
@@ -216,7 +216,7 @@ namespace WritingHelper.Views
                             sa.Colour = new_section.Colour;
                         }
                         new_section.ChildSections.Insert(0, dataContext);
-                        parentTreeSection.ChildSections.Remove(dataContext);
+                        siblingParent.ChildSections.Remove(dataContext);
                     }
 
                     if (Globals.ProjectData.Sections.IndexOf(parentTreeSection) != Globals.ProjectData.Sections.Count - 1) { Globals.ProjectData.Sections.Insert(Globals.ProjectData.Sections.IndexOf(parentTreeSection) + 1, new_section); }
