@@ -148,9 +148,14 @@ namespace WritingHelper.Views
                                 else//The parent section had sections so the orphaned tasks can be added to the above section
                                 {
                                     // This branch assumes getParent() returns a SectionModel for a
-                                    // nested section. Only tasks are moved here; the section's own
-                                    // child sections are not carried over.
+                                    // nested section. The section's own child sections move up to
+                                    // the end of its parent, and its tasks are moved below.
                                     var part = section.getParent() as SectionModel;
+                                    foreach (SectionModel childSection in section.ChildSections)//transfer orphaned sections to the bottom of the parent as a sibling
+                                    {
+                                        childSection.Colour = part.Colour;//Update the colour to match the parents colour
+                                        part.ChildSections.Add(childSection);
+                                    }
                                     SectionModel abovepartSection;
                                     // If the section is the first child, its tasks go to the
                                     // parent instead of to a sibling.
@@ -568,6 +573,11 @@ namespace WritingHelper.Views
                                 else//The parent section had sections so the orphaned tasks can be added to the above section
                                 {
                                     var part = section.getParent() as SectionModel;
+                                    foreach (SectionModel childSection in section.ChildSections)//transfer orphaned sections to the bottom of the parent as a sibling
+                                    {
+                                        childSection.Colour = part.Colour;//Update the colour to match the parents colour
+                                        part.ChildSections.Add(childSection);
+                                    }
                                     SectionModel abovepartSection;
                                     if (part.ChildSections.IndexOf(section) > 0)//Task can be moved to the sibling above the deleted section
                                     {
