@@ -203,12 +203,12 @@ namespace WritingHelper.Views
         {
             // While InitializeComponent runs, SelectionChanged can fire before the named field has
             // been assigned.
-            if (windowModeSelector == null) {
+            if (windowModeSelector == null || windowModeSelector.SelectedItem == null) {
                 return;
             }
             Window window = Globals.MainWindow.Window;
             // SelectedItem can be null, for example when ItemsSource is first assigned, and
-            // ToString() would then throw. Only a null selector is guarded against.
+            // ToString() would then throw. A null selector or a null item returns early above.
             switch (windowModeSelector.SelectedItem.ToString())
             {
                 // Windowed
@@ -728,6 +728,8 @@ namespace WritingHelper.Views
             // Each box's text is parsed as a colour, for example "#FF0000" or "Red". Text that is
             // empty or not a colour makes ColorConverter throw, and every brush assigned before
             // the bad field stays applied.
+            try
+            {
             Application.Current.Resources["MainText"] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Theme_MainText.Text));
             Application.Current.Resources["TitleText"] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Theme_TitleText.Text));
             Application.Current.Resources["HeadingText"] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Theme_HeadingText.Text));
@@ -758,6 +760,12 @@ namespace WritingHelper.Views
             Application.Current.Resources["ButtonTertiaryBase_Background"] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Theme_ButtonTertiaryBase_Background.Text));
             Application.Current.Resources["ButtonTertiaryBase_Text"] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Theme_ButtonTertiaryBase_Text.Text));
             Application.Current.Resources["ButtonTertiaryHover_Background"] = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Theme_ButtonTertiaryHover_Background.Text));
+            }
+            catch (FormatException)
+            {
+                MessageBox.Show("One of the colours is not a valid colour.");
+                return;
+            }
             // These names must match what refreshContentControl expects. The order has no
             // dependency in the shown code.
             Globals.MainWindow.refreshContentControl("ProjectInfo");
