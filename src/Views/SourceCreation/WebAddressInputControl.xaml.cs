@@ -199,6 +199,8 @@ namespace WritingHelper.Views.SourceCreation
                 ((PdfViewerControl)Globals.MainWindow.currentContent).keywordsControl.updateSource();
             }
 
+            currentWindow.DialogResult = true;
+
             currentWindow.Close();
         }
 
