@@ -1673,18 +1673,17 @@ public partial class SourceMetadataControl : UserControl
                 if (!source.ModifiedFields.Contains("Authors")) 
                 {                           
                     source.ModifiedFields.Add("Authors");
-                    // The old original value is copied only when "Authors" is followed by another
-                    // entry in the snapshot's list. If "Authors" is absent, IndexOf returns -1,
-                    // which differs from Count-1 when the list is not empty, so the entry at index
-                    // 0 is copied. An empty string is added otherwise, which keeps the name/value
-                    // pairing.
-                    if ((oldSource.ModifiedFields.IndexOf("Authors") != oldSource.ModifiedFields.Count - 1))
+                    // The old original value is copied when "Authors" is followed by another
+                    // entry in the snapshot's list. If "Authors" is absent, the snapshot's own
+                    // authors are stored. An empty string is added otherwise, which keeps the
+                    // name/value pairing.
+                    if (oldSource.ModifiedFields.Contains("Authors") && (oldSource.ModifiedFields.IndexOf("Authors") != oldSource.ModifiedFields.Count - 1))
                     {
                         source.ModifiedFields.Add(oldSource.ModifiedFields[oldSource.ModifiedFields.IndexOf("Authors") + 1]);
                     }
                     else
                     {
-                        source.ModifiedFields.Add("");
+                        source.ModifiedFields.Add(oldSource.ModifiedFields.Contains("Authors") ? "" : authorsConverter(oldSource.Authors));
                     }
                 }
             }
@@ -1986,13 +1985,13 @@ public partial class SourceMetadataControl : UserControl
                 if (!source.ModifiedFields.Contains("Editors"))
                 {
                     source.ModifiedFields.Add("Editors");
-                    if ((oldSource.ModifiedFields.IndexOf("Editors") != oldSource.ModifiedFields.Count - 1))
+                    if (oldSource.ModifiedFields.Contains("Editors") && (oldSource.ModifiedFields.IndexOf("Editors") != oldSource.ModifiedFields.Count - 1))
                     {
                         source.ModifiedFields.Add(oldSource.ModifiedFields[oldSource.ModifiedFields.IndexOf("Editors") + 1]);
                     }
                     else
                     {
-                        source.ModifiedFields.Add("");
+                        source.ModifiedFields.Add(oldSource.ModifiedFields.Contains("Editors") ? "" : authorsConverter(oldSource.Editors));
                     }
                 }
             }
