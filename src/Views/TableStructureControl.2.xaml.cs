@@ -23,47 +23,43 @@ namespace WritingHelper.Views
 		/// </summary>
 		public void removeRowAdorners(string adornerName)
 		{
-			for (int i = 0; i < AdornerLayers_Rows.Count; i++)
+			for (int i = AdornerLayers_Rows.Count - 1; i >= 0; i--)
 			{
 				AdornerLayer layer = AdornerLayers_Rows[i];
-				for (int j = 0; j < AdornedItems_Rows.Count; j++)
+				FrameworkElement row = AdornedItems_Rows[i];
+				Adorner[] adorners = layer.GetAdorners(row);
+				if (adorners != null)
 				{
-					FrameworkElement row = AdornedItems_Rows[j];
-					Adorner[] adorners = layer.GetAdorners(row);
-					if (adorners != null)
+					Adorner[] array = adorners;
+					foreach (Adorner adorner in array)
 					{
-						Adorner[] array = adorners;
-						foreach (Adorner adorner in array)
+						if (adornerName == "")
 						{
-							if (adornerName == "")
-							{
-								layer.Remove(adorner);
-							}
-							else if (adorner.Name == adornerName)
-							{
-								layer.Remove(adorner);
-							}
-							// The drag ghost lives on its own layer, so it is dropped whenever
-							// ghosts or everything are being cleared, even if no row adorner
-							// matched the name.
-							if ((adornerName == "rowGhostAdorner" || adornerName == "") && dragRowAdorner != null)
-							{
-								dragRowAdorner_Layer.Remove(dragRowAdorner);
-								dragRowAdorner = null;
-								dragRowAdorner_Layer = null;
-							}
+							layer.Remove(adorner);
 						}
-						// Re-reads the layer after removal: a null result means the row has no
-						// adorners left, so it stops being tracked.
-						adorners = layer.GetAdorners(row);
-						if (adorners == null)
+						else if (adorner.Name == adornerName)
 						{
-							// Removing entries here shrinks both lists while the loops run over
-							// them, so the entry that slides into index i or j is not visited on
-							// this pass.
-							AdornerLayers_Rows.RemoveAt(i);
-							AdornedItems_Rows.RemoveAt(j);
+							layer.Remove(adorner);
 						}
+						// The drag ghost lives on its own layer, so it is dropped whenever
+						// ghosts or everything are being cleared, even if no row adorner
+						// matched the name.
+						if ((adornerName == "rowGhostAdorner" || adornerName == "") && dragRowAdorner != null)
+						{
+							dragRowAdorner_Layer.Remove(dragRowAdorner);
+							dragRowAdorner = null;
+							dragRowAdorner_Layer = null;
+						}
+					}
+					// Re-reads the layer after removal: a null result means the row has no
+					// adorners left, so it stops being tracked.
+					adorners = layer.GetAdorners(row);
+					if (adorners == null)
+					{
+						// Removing entries here shrinks both lists at the same index; the walk
+						// runs backwards, so no entry still to be visited shifts.
+						AdornerLayers_Rows.RemoveAt(i);
+						AdornedItems_Rows.RemoveAt(i);
 					}
 				}
 			}
