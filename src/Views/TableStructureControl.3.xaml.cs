@@ -183,11 +183,11 @@ namespace WritingHelper.Views
                     {
                         if (!copy)
                         {
-                            moveTask(sourceTask, null, targetTask, parSection, position, true);
+                            moveTask(sourceTask, null, targetTask, parSection, "Bottom", true);
                         }
                         else
                         {
-                            moveTask(sourceTask.clone(), null, targetTask, parSection, position, true);
+                            moveTask(sourceTask.clone(), null, targetTask, parSection, "Bottom", true);
                         }
                     }
                 }
@@ -198,11 +198,11 @@ namespace WritingHelper.Views
                     {
                         if (!copy)
                         {
-                            moveTask(sourceTask, null, parTask, targetSection, position, true);
+                            moveTask(sourceTask, null, parTask, targetSection, "Bottom", true);
                         }
                         else
                         {
-                            moveTask(sourceTask.clone(), null, parTask, targetSection, position, true);
+                            moveTask(sourceTask.clone(), null, parTask, targetSection, "Bottom", true);
                         }
                     }
                 }
