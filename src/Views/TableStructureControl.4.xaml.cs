@@ -1011,7 +1011,7 @@ namespace WritingHelper.Views
                             FrameworkElement nextSectionElement = getRow(nextSectionLowestChildElement);
                             foreach(SectionModel child in nextSection.ChildSections)
                             {
-                                MessageBox.Show(child.Name);
+                                Console.WriteLine(child.Name);
                             }
                             if (nextSectionElement != null)
                             {
