@@ -135,7 +135,7 @@ namespace WritingHelper.Views
                         }
                         else
                         {
-                            //Move any tasks to the previous sibling, or the parent
+                            //Move any tasks or child sections to the previous sibling, or the parent
                             SectionModel parentSection = sectionToDelete.getParent() as SectionModel;
                             SectionModel section;
                             // Index 0 means there is no earlier sibling, so the tasks go to the
@@ -152,6 +152,12 @@ namespace WritingHelper.Views
                             foreach (var task in sectionToDelete.Tasks)
                             {
                                 section.Tasks.Add(task);
+                            }
+
+                            foreach (var child in sectionToDelete.ChildSections)
+                            {
+                                child.Colour = section.Colour;
+                                section.ChildSections.Add(child);
                             }
                         }
                     }
