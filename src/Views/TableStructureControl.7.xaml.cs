@@ -670,6 +670,7 @@ namespace WritingHelper.Views
                             if (!confirmSectionRemoval(section))
                             {
                                 delete = false;
+                                draggedRow = null;
                                 return;
                             }
 
