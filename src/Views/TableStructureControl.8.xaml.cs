@@ -145,13 +145,15 @@ namespace WritingHelper.Views
           if (Globals.ProjectData.Sections.Contains(section))
           {
             FrameworkElement element = getRow(section);
-            highlightRow(element, true, "Gray");
+            if (element != null)
+              highlightRow(element, true, "Gray");
             highlightedSection = element;
           }
           else
           {
             FrameworkElement element = getRow(section);
-            highlightRow(element, true, "Gray");
+            if (element != null)
+              highlightRow(element, true, "Gray");
             highlightedSection = element;
           }
         }
