@@ -464,15 +464,15 @@ namespace WritingHelper.Views
             switch (Models.Globals.Settings.PresetTheme)
             {
                 case "Light Mode":
-                    WritingHelperIcon.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/Writing_Helper_Logo_Stacked_Light.xaml");
+                    WritingHelperIcon.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/Writing_Helper_Logo_Stacked_Light.xaml");
                     break;
 
                 case "Dark Mode 1":
-                    WritingHelperIcon.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/Writing_Helper_Logo_Stacked_Dark.xaml");
+                    WritingHelperIcon.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/Writing_Helper_Logo_Stacked_Dark.xaml");
                     break;
 
                 case "Dark Mode 2":
-                    WritingHelperIcon.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/Writing_Helper_Logo_Stacked_Dark.xaml");
+                    WritingHelperIcon.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/Writing_Helper_Logo_Stacked_Dark.xaml");
                     break;
             }
         }
