@@ -252,7 +252,7 @@ namespace WritingHelper.Views
 
             // Once the target is reached, the written total becomes the scale. The target marker
             // then sits left of the bar's end.
-            if (totalWordCount >= Globals.ProjectData.WordCount == true)
+            if (totalWordCount >= Globals.ProjectData.WordCount == true && totalWordCount > 0)
             {
                 return (double.Parse(wordCount.ToString()) / double.Parse(totalWordCount.ToString()) * 100);
             }
@@ -273,14 +273,14 @@ namespace WritingHelper.Views
         #region Callbacks
 
         /// <summary>
-        /// Rejects the first two items the filter is asked about and accepts every later one. This
-        /// matches the IndexOf checks in the counting methods, which also leave out the first two
-        /// root sections. The counter is a field and only ever goes up here, so its result depends
-        /// on how many items the view has already filtered.
+        /// Rejects the first two root sections, by their position in the project's sections, and
+        /// accepts every later one. This matches the IndexOf checks in the counting methods, which
+        /// also leave out the first two root sections. The counter is a field and only ever goes up
+        /// here; the result does not depend on it.
         /// </summary>
         private void SectionFilter(object sender, FilterEventArgs e)
         {
-            if (filterItemIndex <= 1)
+            if (Globals.ProjectData.Sections.IndexOf(e.Item as SectionModel) <= 1)
             {
                 e.Accepted = false;
             }
