@@ -137,9 +137,9 @@ namespace WritingHelper.Views
                 if ((AdornedElement as FrameworkElement).DataContext.ToString().Contains("SectionModel"))
                 {
                     SectionModel temp = (AdornedElement as FrameworkElement).DataContext as SectionModel;
-                    // Throws if there are fewer than three sections. The extra 8 up applies only
+                    // Skipped if there are fewer than three sections. The extra 8 up applies only
                     // to the section at index 2.
-                    if ((Control as OrganiseStructureControl).ProjectProperty.Sections[2] == temp)
+                    if ((Control as OrganiseStructureControl).ProjectProperty.Sections.Count() > 2 && (Control as OrganiseStructureControl).ProjectProperty.Sections[2] == temp)
                     {
                         topLeft.Y = topLeft.Y - 8d;
                     }
