@@ -16,7 +16,7 @@ namespace WritingHelper.Converters.OperatorConverters
             if (value == null)
             { return null; }
 
-            double valueToDecrease = System.Convert.ToDouble(System.Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            double valueToDecrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
 
             double decreasingFactor = System.Convert.ToDouble(parameter.ToString(), CultureInfo.InvariantCulture);
 
@@ -30,7 +30,7 @@ namespace WritingHelper.Converters.OperatorConverters
         public object ConvertBack(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            double valueToIncrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToIncrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             double increasingFactor = System.Convert.ToDouble(parameter.ToString(), CultureInfo.InvariantCulture);
 
             return (valueToIncrease + increasingFactor);

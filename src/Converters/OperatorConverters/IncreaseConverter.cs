@@ -30,7 +30,7 @@ namespace WritingHelper.Converters.OperatorConverters
         public object ConvertBack(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            double valueToDecrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToDecrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             double decreasingFactor = System.Convert.ToDouble(parameter.ToString(), CultureInfo.InvariantCulture);
 
             return (valueToDecrease - decreasingFactor);

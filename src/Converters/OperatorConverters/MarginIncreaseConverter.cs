@@ -23,7 +23,7 @@ namespace WritingHelper.Converters.OperatorConverters
 
             // parameter = "side|left,top,right,bottom"
            
-            double valueAsDouble = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueAsDouble = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
 
 
             var parameterString = parameter as string;

@@ -21,7 +21,7 @@ namespace WritingHelper.Converters.OperatorConverters
             if (values == null || values[0] == null)
             { return null; }
 
-            double valueToIncrease = System.Convert.ToDouble(values[0].ToString(), CultureInfo.InvariantCulture);
+            double valueToIncrease = System.Convert.ToDouble(values[0], CultureInfo.InvariantCulture);
             // Example: "LeftRight|5,0,5,0" with 10 gives a Thickness of 15,0,15,0.
             string[] parts = ((parameter as string).Split('|'));
             string firstMarginSide = parts[0];

@@ -19,7 +19,7 @@ namespace WritingHelper.Converters.OperatorConverters
             // value = value to decrease
             // parameter -> със '|' се разделя: {процетът от value от което извадид} | {левия - за кой отстъп е възможно да го увеличиш/намалиш} | {първият отстъп от марджина}
 
-            double valueToDecrease = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToDecrease = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             // Three bar-separated parts are required, with the percentage first.
             string[] parts = ((parameter as string).Split('|'));
 

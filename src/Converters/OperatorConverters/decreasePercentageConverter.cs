@@ -22,7 +22,7 @@ namespace WritingHelper.Converters.OperatorConverters
 
             // parameter = "percent|px"
            
-            double valueAsDouble = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueAsDouble = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
 
             var parameterString = parameter as string;
             string[] SplitParameter = parameterString.Split('|');

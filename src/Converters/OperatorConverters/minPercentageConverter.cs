@@ -22,7 +22,7 @@ namespace WritingHelper.Converters.OperatorConverters
             if (value == null)
             { return null; }
 
-            double valueToCheck = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+            double valueToCheck = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
             string[] parts = ((parameter as string).Split('|'));
             double valuePercentage = System.Convert.ToDouble(parts[0].ToString(), CultureInfo.InvariantCulture);
             double valueToCompare = System.Convert.ToDouble(parts[1].ToString(), CultureInfo.InvariantCulture);

@@ -15,9 +15,9 @@ namespace WritingHelper.Converters.PixelUnitConverters
             double valueParsed;
 
             // няма да се получават double::-1/-2, но ако така стане... това не е роля на този клас
-            if (double.TryParse(value.ToString(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out _))
+            if (double.TryParse(System.Convert.ToString(value, CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out _))
             {
-                valueParsed = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+                valueParsed = System.Convert.ToDouble(System.Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             }
             else
             {
@@ -39,9 +39,9 @@ namespace WritingHelper.Converters.PixelUnitConverters
             double valueParsed;
 
             // няма да се получават double::-1/-2, но ако така стане... това не е роля на този клас
-            if (double.TryParse(value.ToString(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out _))
+            if (double.TryParse(System.Convert.ToString(value, CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture, out _))
             {
-                valueParsed = System.Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+                valueParsed = System.Convert.ToDouble(System.Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             }
             else
             {
