@@ -58,7 +58,7 @@ namespace WritingHelper.ViewModels
             set
             {
                 projectData.UserSpecifiedGuid = value;
-                RaisePropertyChanged(nameof(Guid));
+                RaisePropertyChanged(nameof(UserSpecifiedGuid));
             }
         }
 
