@@ -182,6 +182,7 @@ namespace WritingHelper.Views
                     }
                 }
             }
+            prevHighlightedRows.Clear();
         }
 
         /// <summary>

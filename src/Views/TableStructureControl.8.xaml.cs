@@ -207,8 +207,7 @@ namespace WritingHelper.Views
     // Will remove any selected rows and highlighted rows (without changing the selectedRow)
     public void removeHighlighting()
     {
-      // Clears the border state of every row in prevHighlightedRows; the list itself is not
-      // emptied here, so rows stay in it and are revisited on later calls.
+      // Clears the border state of every row in prevHighlightedRows, then empties the list.
       highlightedSection = null;
       foreach (FrameworkElement row in prevHighlightedRows)
       {
@@ -279,6 +278,7 @@ namespace WritingHelper.Views
           }
         }
       }
+      prevHighlightedRows.Clear();
     }
 
     // Will highlight the border de-pending on the type of row 
