@@ -660,43 +660,40 @@ namespace WritingHelper.Views
         }
         public void removeRowAdorners(string adornerName)
         {
-            for (int i = 0; i < AdornerLayers_Rows.Count; i++)
+            for (int i = AdornerLayers_Rows.Count - 1; i >= 0; i--)
             {
                 AdornerLayer adLayer = AdornerLayers_Rows[i];
-                for (int j = 0; j < AdornedItems_Rows.Count; j++)
+                FrameworkElement adItem = AdornedItems_Rows[i];
+                Adorner[] ad = adLayer.GetAdorners(adItem);
+                if (ad != null)
                 {
-                    FrameworkElement adItem = AdornedItems_Rows[j];
-                    Adorner[] ad = adLayer.GetAdorners(adItem);
-                    if (ad != null)
+                    foreach (Adorner a in ad)
                     {
-                        foreach (Adorner a in ad)
+                        if (adornerName == "")
                         {
-                            if (adornerName == "")
+                            adLayer.Remove(a);
+                        }
+                        else if (a.Name == adornerName)
+                        {
+                            adLayer.Remove(a);
+                        }
+                        if (adornerName == "rowGhostAdorner" || adornerName == "")
+                        {
+                            if (dragRowAdorner != null)
                             {
-                                adLayer.Remove(a);
-                            }
-                            else if (a.Name == adornerName)
-                            {
-                                adLayer.Remove(a);
-                            }
-                            if (adornerName == "rowGhostAdorner" || adornerName == "")
-                            {
-                                if (dragRowAdorner != null)
-                                {
-                                    dragRowAdorner_Layer.Remove(dragRowAdorner);
-                                    dragRowAdorner = null;
-                                    dragRowAdorner_Layer = null;
-                                }
+                                dragRowAdorner_Layer.Remove(dragRowAdorner);
+                                dragRowAdorner = null;
+                                dragRowAdorner_Layer = null;
                             }
                         }
-                        // A pair whose layer has no adorners left for its item stops being
-                        // tracked.
-                        ad = adLayer.GetAdorners(adItem);
-                        if (ad == null)
-                        {
-                            AdornerLayers_Rows.RemoveAt(i);
-                            AdornedItems_Rows.RemoveAt(j);
-                        }
+                    }
+                    // A pair whose layer has no adorners left for its item stops being
+                    // tracked.
+                    ad = adLayer.GetAdorners(adItem);
+                    if (ad == null)
+                    {
+                        AdornerLayers_Rows.RemoveAt(i);
+                        AdornedItems_Rows.RemoveAt(i);
                     }
                 }
             }
