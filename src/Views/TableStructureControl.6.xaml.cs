@@ -214,11 +214,14 @@ namespace WritingHelper.Views
                     {
 
                         SectionModel parentProjectSection = getPathToSection(s.SectionID.ToString())[0];
+                        // The later siblings are those under s's own parent; the new section still goes after
+                        // the top-level ancestor.
+                        SectionModel siblingParent = s.getParent() as SectionModel;
                         
 
-                        for (int i = parentProjectSection.ChildSections.IndexOf(s) + 1; i < parentProjectSection.ChildSections.Count; i++)
+                        for (int i = siblingParent.ChildSections.IndexOf(s) + 1; i < siblingParent.ChildSections.Count; i++)
                         {
-                            SectionModel child = parentProjectSection.ChildSections[i];
+                            SectionModel child = siblingParent.ChildSections[i];
                             child.Colour = sm.Colour;
                             foreach (SectionModel d in child.getDescendants(child))
                             {
@@ -228,12 +231,12 @@ namespace WritingHelper.Views
                         }
 
                         
-                        int count2 = parentProjectSection.ChildSections.Count;
+                        int count2 = siblingParent.ChildSections.Count;
                         for (int i = 0; i < count2; i++)
                         {
-                            if (i > parentProjectSection.ChildSections.IndexOf(s))
+                            if (i > siblingParent.ChildSections.IndexOf(s))
                             {
-                                parentProjectSection.ChildSections.Remove(parentProjectSection.ChildSections[parentProjectSection.ChildSections.IndexOf(s) + 1]);
+                                siblingParent.ChildSections.Remove(siblingParent.ChildSections[siblingParent.ChildSections.IndexOf(s) + 1]);
                             }
                         }
 
@@ -257,7 +260,7 @@ namespace WritingHelper.Views
                                 d.Colour = sm.Colour;
                             }
                             sm.ChildSections.Insert(0, s);
-                            parentProjectSection.ChildSections.Remove(s);
+                            siblingParent.ChildSections.Remove(s);
                         }
 
                         if (Globals.ProjectData.Sections.IndexOf(parentProjectSection) != Globals.ProjectData.Sections.Count - 1)
