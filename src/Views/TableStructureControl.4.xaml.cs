@@ -819,6 +819,14 @@ namespace WritingHelper.Views
                                 currentParent.Tasks.Add(child);
                             }
                         }
+                        // Any child sections it still had move up to take its place in the parent.
+                        int childIndex = currentParent.ChildSections.IndexOf(sectionRow) + 1;
+                        foreach (SectionModel item in sectionRow.ChildSections)
+                        {
+                            item.Colour = currentParent.Colour;
+                            currentParent.ChildSections.Insert(childIndex, item);
+                            childIndex++;
+                        }
                         currentParent.ChildSections.Remove(sectionRow);
                         if (newTask.Content == "New Subsection")
                         {
