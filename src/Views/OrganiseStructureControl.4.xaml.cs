@@ -318,33 +318,39 @@ namespace WritingHelper.Views
                         }
                         else if (parentTargetSection != null)
                         {
-                            // A subsection moved into another parent is flattened. Its children
-                            // follow it as siblings in order, with the parent's colour, and source
-                            // keeps no children. For example, inserting at 2 puts two descendants
+                            // Without nested subsections, a subsection moved into another parent is
+                            // flattened. Its children follow it as siblings in order, with the parent's
+                            // colour, and source keeps no children. For example, inserting at 2 puts two descendants
                             // at 3 and 4.
                             if(indexTarget == 0)
                             {
                                 parentTargetSection.ChildSections.Insert(0, source);
                                 int index = 1;
-                                foreach (SectionModel section in source.getDescendants(source))
+                                if (!NestedSubsections)
                                 {
-                                    section.Colour = parentTargetSection.Colour;
-                                    parentTargetSection.ChildSections.Insert(index, section);
-                                    index++;
+                                    foreach (SectionModel section in source.getDescendants(source))
+                                    {
+                                        section.Colour = parentTargetSection.Colour;
+                                        parentTargetSection.ChildSections.Insert(index, section);
+                                        index++;
+                                    }
+                                    source.ChildSections.Clear();
                                 }
-                                source.ChildSections.Clear();
                             }
                             else
                             {
                                 parentTargetSection.ChildSections.Insert(indexTarget, source);
                                 int index = indexTarget + 1;
-                                foreach (SectionModel section in source.getDescendants(source))
+                                if (!NestedSubsections)
                                 {
-                                    section.Colour = parentTargetSection.Colour;
-                                    parentTargetSection.ChildSections.Insert(index, section);
-                                    index++;
+                                    foreach (SectionModel section in source.getDescendants(source))
+                                    {
+                                        section.Colour = parentTargetSection.Colour;
+                                        parentTargetSection.ChildSections.Insert(index, section);
+                                        index++;
+                                    }
+                                    source.ChildSections.Clear();
                                 }
-                                source.ChildSections.Clear();
                             }
 
 

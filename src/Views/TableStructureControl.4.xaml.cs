@@ -308,33 +308,39 @@ namespace WritingHelper.Views
                         }
                         else if (targetParent != null)
                         {
-                            // A section dropped into another parent's child list is flattened: its
-                            // descendants are inserted right after it with the new parent's
-                            // colour, and its own child list is emptied.
+                            // Without nested subsections, a section dropped into another parent's child
+                            // list is flattened: its descendants are inserted right after it with the new
+                            // parent's colour, and its own child list is emptied.
                             if (targetIndex == 0)
                             {
                                 targetParent.ChildSections.Insert(0, source);
                                 int insertPosition = 1;
-                                foreach (SectionModel descendant in source.getDescendants(source))
+                                if (!NestedSubsections)
                                 {
-                                    descendant.Colour = targetParent.Colour;
-                                    targetParent.ChildSections.Insert(insertPosition, descendant);
-                                    insertPosition += 1;
+                                    foreach (SectionModel descendant in source.getDescendants(source))
+                                    {
+                                        descendant.Colour = targetParent.Colour;
+                                        targetParent.ChildSections.Insert(insertPosition, descendant);
+                                        insertPosition += 1;
+                                    }
+                                    source.ChildSections.Clear();
                                 }
-                                source.ChildSections.Clear();
 
                             }
                             else
                             {
                                 targetParent.ChildSections.Insert(targetIndex, source);
                                 int insertPosition = targetIndex + 1;
-                                foreach (SectionModel descendant in source.getDescendants(source))
+                                if (!NestedSubsections)
                                 {
-                                    descendant.Colour = targetParent.Colour;
-                                    targetParent.ChildSections.Insert(insertPosition, descendant);
-                                    insertPosition += 1;
+                                    foreach (SectionModel descendant in source.getDescendants(source))
+                                    {
+                                        descendant.Colour = targetParent.Colour;
+                                        targetParent.ChildSections.Insert(insertPosition, descendant);
+                                        insertPosition += 1;
+                                    }
+                                    source.ChildSections.Clear();
                                 }
-                                source.ChildSections.Clear();
                             }
                         }
                         else
