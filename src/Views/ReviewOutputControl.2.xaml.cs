@@ -1030,8 +1030,8 @@ namespace WritingHelper.Views
                             else //local delete
                             {
                                 // For a nested section, its tasks go to the previous sibling, or
-                                // to the parent if it is the first child. Its child sections are
-                                // not moved and leave with it.
+                                // to the parent if it is the first child, and its child sections
+                                // follow them there.
                                 SectionModel parSec = sourceSection.getParent() as SectionModel;
                                 SectionModel lastSection = null;
                                 if (parSec.ChildSections.IndexOf(sourceSection) > 0)
@@ -1045,6 +1045,11 @@ namespace WritingHelper.Views
                                 foreach (TaskModel task in sourceSection.Tasks)
                                 {
                                     lastSection.Tasks.Add(task);
+                                }
+                                foreach (SectionModel child in sourceSection.ChildSections)
+                                {
+                                    child.Colour = lastSection.Colour;
+                                    lastSection.ChildSections.Add(child);
                                 }
                             }
                         }

@@ -379,8 +379,8 @@ namespace WritingHelper.Views
                         else
                         {
                             // A nested section hands its tasks to the previous sibling, or to the
-                            // parent when it is the first child. Its own child sections are not
-                            // re-homed and are removed together with it.
+                            // parent when it is the first child, and its own child sections follow
+                            // them there.
                             SectionModel parentSection = sourceSection.getParent() as SectionModel;
                             SectionModel finalParTasksSection;
                             if (parentSection.ChildSections.IndexOf(sourceSection) > 0)
@@ -394,6 +394,11 @@ namespace WritingHelper.Views
                             foreach (TaskModel t in sourceSection.Tasks)
                             {
                                 finalParTasksSection.Tasks.Add(t);
+                            }
+                            foreach (SectionModel child in sourceSection.ChildSections)
+                            {
+                                child.Colour = finalParTasksSection.Colour;
+                                finalParTasksSection.ChildSections.Add(child);
                             }
                         }
                     }

@@ -175,11 +175,12 @@ namespace WritingHelper.Views
                         if (draggedRow.DataContext.ToString().Contains("SectionModel"))
                         {
                             SectionModel section = draggedRow.DataContext as SectionModel;
-                            // If the user declines, the delete flag is cleared and the method
-                            // returns. draggedRow is not cleared on this path.
+                            // If the user declines, the delete flag and draggedRow are cleared and
+                            // the method returns.
                             if (!confirmSectionRemoval(section))
                             {
                                 delete = false;
+                                draggedRow = null;
                                 return;
                             }
 
@@ -275,8 +276,8 @@ namespace WritingHelper.Views
                                 else
                                 {
                                     // A subsection's tasks go to its preceding sibling, or to its
-                                    // parent when it is the first child. Its own child sections
-                                    // are not moved here.
+                                    // parent when it is the first child, and its own child sections
+                                    // follow them there.
                                     SectionModel parent_section = section.getParent() as SectionModel;
                                     SectionModel backup_section;
                                     if (parent_section.ChildSections.IndexOf(section) > 0)
@@ -290,6 +291,11 @@ namespace WritingHelper.Views
                                     foreach (TaskModel t in section.Tasks)
                                     {
                                         backup_section.Tasks.Add(t);
+                                    }
+                                    foreach (SectionModel child in section.ChildSections)
+                                    {
+                                        child.Colour = backup_section.Colour;
+                                        backup_section.ChildSections.Add(child);
                                     }
                                 }
                             }
@@ -766,6 +772,11 @@ namespace WritingHelper.Views
                                     foreach (TaskModel t in section.Tasks)
                                     {
                                         backup_section.Tasks.Add(t);
+                                    }
+                                    foreach (SectionModel child in section.ChildSections)
+                                    {
+                                        child.Colour = backup_section.Colour;
+                                        backup_section.ChildSections.Add(child);
                                     }
                                 }
                             }
