@@ -96,8 +96,7 @@ namespace WritingHelper.Views
                             //relevant to dragging and will not work inside the mouse up
                             //function)
                             delete = false;
-                            // Returning here leaves draggedRow set and skips clearing it, so the
-                            // cancelled drag still holds its row.
+                            draggedRow = null;
                             return;
                         }
 
@@ -731,7 +730,7 @@ namespace WritingHelper.Views
                             //relevant to dragging and will not work inside the mouse up
                             //function)
                             delete = false;
-                            // Cancelling leaves draggedRow set, as in Row_Drop.
+                            draggedRow = null;
                             return;
                         }
 

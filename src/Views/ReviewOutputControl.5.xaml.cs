@@ -53,8 +53,9 @@ namespace WritingHelper.Views
                             if (!confirmSectionRemoval(section))
                             {
                                 // delete is reset on cancel so that a later ordinary drop is not
-                                // treated as a delete.
+                                // treated as a delete, and the dragged row is let go.
                                 delete = false;
+                                draggedRow = null;
                                 return;
                             }
                             // The selection is cleared before the tree changes so that
@@ -510,6 +511,7 @@ namespace WritingHelper.Views
                             if (!confirmSectionRemoval(section))
                             {
                                 delete = false;
+                                draggedRow = null;
                                 return;
                             }
                             if (section == selectedRow)//If the row being deleted is the selected section
