@@ -859,11 +859,11 @@ namespace WritingHelper.Views
                     {
                         if (!copy)
                         {
-                            moveTask(sourceTask, null, TargetTask, sec, position, true);
+                            moveTask(sourceTask, null, TargetTask, sec, "Bottom", true);
                         }
                         else
                         {
-                            moveTask(sourceTask.clone(), null, TargetTask, sec, position, true);
+                            moveTask(sourceTask.clone(), null, TargetTask, sec, "Bottom", true);
                         }
                     }
                 }
@@ -876,11 +876,11 @@ namespace WritingHelper.Views
                         {
                             // TargetSection is always null here because the target is a snippet,
                             // so moveTask receives the parent task and a null section.
-                            moveTask(sourceTask, null, task, TargetSection, position, true);
+                            moveTask(sourceTask, null, task, TargetSection, "Bottom", true);
                         }
                         else
                         {
-                            moveTask(sourceTask.clone(), null, task, TargetSection, position, true);
+                            moveTask(sourceTask.clone(), null, task, TargetSection, "Bottom", true);
                         }
                     }
                 }
