@@ -700,14 +700,7 @@ namespace WritingHelper.Views
                                             }
                                             else
                                             {
-                                                if (ProjectProperty.Sections.IndexOf(parentSection2) == ProjectProperty.Sections.Count - 1)
-                                                {
-                                                    return null;
-                                                }
-                                                else
-                                                {
-                                                    return ProjectProperty.Sections[ProjectProperty.Sections.IndexOf(parentSection2) + 1];
-                                                }
+                                                return followingSection(parentSection2);
                                             }
                                         }
                                         else if (grandParent.ToString().Contains("ProjectDataModel"))
@@ -754,14 +747,7 @@ namespace WritingHelper.Views
                                             }
                                             else
                                             {
-                                                if (ProjectProperty.Sections.IndexOf(parentSection2) == ProjectProperty.Sections.Count - 1)
-                                                {
-                                                    return null;
-                                                }
-                                                else
-                                                {
-                                                    return ProjectProperty.Sections[ProjectProperty.Sections.IndexOf(parentSection2) + 1];
-                                                }
+                                                return followingSection(parentSection2);
                                             }
                                         }
                                         else if (grandGrandParent.ToString().Contains("ProjectDataModel"))
