@@ -352,17 +352,17 @@ namespace WritingHelper.Views
                     Globals.Settings.ApplicationTheme.ApplyThemeToApplication(true);
                     // The thumbnail is a XAML page that the frame navigates to. The pack URI
                     // depends on the assembly name WritingHelper.
-                    AppThemeIcon.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/LightTheme_Thumbnail.xaml");
+                    AppThemeIcon.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/LightTheme_Thumbnail.xaml");
                     break;
                 case "Dark Mode 1":
                     Globals.Settings.ApplicationTheme.LoadDarkTheme1();
                     Globals.Settings.ApplicationTheme.ApplyThemeToApplication(true);
-                    AppThemeIcon.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
+                    AppThemeIcon.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
                     break;
                 case "Dark Mode 2":
                     Globals.Settings.ApplicationTheme.LoadDarkTheme2();
                     Globals.Settings.ApplicationTheme.ApplyThemeToApplication(true);
-                    AppThemeIcon.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
+                    AppThemeIcon.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
                     break;
             }
             // The preset loaders change the theme object's properties, and these boxes are then
@@ -413,13 +413,13 @@ namespace WritingHelper.Views
             switch (Globals.Settings.PresetTheme)
             {
                 case "Light Mode":
-                    AppThemeIcon.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/LightTheme_Thumbnail.xaml");
+                    AppThemeIcon.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/LightTheme_Thumbnail.xaml");
                     break;
                 case "Dark Mode 1":
-                    AppThemeIcon.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
+                    AppThemeIcon.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
                     break;
                 case "Dark Mode 2":
-                    AppThemeIcon.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
+                    AppThemeIcon.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/DarkTheme_Thumbnail.xaml");
                     break;
             }
         }

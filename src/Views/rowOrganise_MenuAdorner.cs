@@ -407,7 +407,7 @@ namespace WritingHelper.Views
                     Frame postItOutlineFrame = new Frame();
                     postItOutlineFrame.Width = 40;
                     postItOutlineFrame.Height = 40;
-                    postItOutlineFrame.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/NoPadding/postit_outline.xaml", UriKind.Absolute); ;
+                    postItOutlineFrame.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/NoPadding/postit_outline.xaml", UriKind.Absolute); ;
                     Viewbox postItViewBox = new Viewbox();
                     postItViewBox.Width = 12;
                     postItViewBox.Height = 12;
@@ -434,7 +434,7 @@ namespace WritingHelper.Views
 					Frame taskFrame = new Frame();
 					taskFrame.Width = 21;
 					taskFrame.Height = 21;
-					taskFrame.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/NoPadding/task.xaml", UriKind.Absolute); ;
+					taskFrame.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/NoPadding/task.xaml", UriKind.Absolute); ;
 					Viewbox taskViewBox = new Viewbox();
 					taskViewBox.Width = 11;
 					taskViewBox.Height = 11;
@@ -464,7 +464,7 @@ namespace WritingHelper.Views
 					sectionFrame.Margin = new System.Windows.Thickness(0, 0, 0, 0);
 					sectionFrame.Width = 6;
 					sectionFrame.Height = 6;
-					sectionFrame.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/add_section_variant.xaml", UriKind.Absolute); ;
+					sectionFrame.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/add_section_variant.xaml", UriKind.Absolute); ;
 					Viewbox sectionViewBox = new Viewbox();
 					sectionViewBox.Width = 11;
 					sectionViewBox.Height = 11;
@@ -494,7 +494,7 @@ namespace WritingHelper.Views
 					subsectionFrame.Margin = new System.Windows.Thickness(0, 0, 0, 0);
 					subsectionFrame.Width = 6;
 					subsectionFrame.Height = 6;
-					subsectionFrame.Source = new Uri("pack://application:,,/WritingHelper;component/Resources/Frames/Padding/add_subsection_variant.xaml", UriKind.Absolute);
+					subsectionFrame.Source = new Uri("pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/add_subsection_variant.xaml", UriKind.Absolute);
 					Viewbox subsectionViewBox = new Viewbox();
 					subsectionViewBox.Width = 11;
 					subsectionViewBox.Height = 11;

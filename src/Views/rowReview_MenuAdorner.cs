@@ -403,7 +403,7 @@ namespace WritingHelper.Views
                     Frame frame = new Frame();
                     frame.Width = 40;
                     frame.Height = 40;
-                    frame.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/NoPadding/postit_outline.xaml", UriKind.Absolute);
+                    frame.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/NoPadding/postit_outline.xaml", UriKind.Absolute);
                     Viewbox viewbox = new Viewbox();
                     viewbox.Width = 12;
                     viewbox.Height = 12;
@@ -430,7 +430,7 @@ namespace WritingHelper.Views
                     Frame frame = new Frame();
                     frame.Width = 21;
                     frame.Height = 21;
-                    frame.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/NoPadding/task.xaml", UriKind.Absolute);
+                    frame.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/NoPadding/task.xaml", UriKind.Absolute);
                     Viewbox viewbox = new Viewbox();
                     viewbox.Width = 11;
                     viewbox.Height = 11;
@@ -461,7 +461,7 @@ namespace WritingHelper.Views
                     };
                     frame.Width = 6;
                     frame.Height = 6;
-                    frame.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/add_section_variant.xaml", UriKind.Absolute);
+                    frame.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/add_section_variant.xaml", UriKind.Absolute);
                     Viewbox viewbox = new Viewbox();
                     viewbox.Width = 11;
                     viewbox.Height = 11;
@@ -493,7 +493,7 @@ namespace WritingHelper.Views
                     };
                     frame.Width = 6;
                     frame.Height = 6;
-                    frame.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/add_subsection_variant.xaml", UriKind.Absolute);
+                    frame.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/add_subsection_variant.xaml", UriKind.Absolute);
                     Viewbox viewbox = new Viewbox();
                     viewbox.Width = 11;
                     viewbox.Height = 11;

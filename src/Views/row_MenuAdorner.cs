@@ -424,7 +424,7 @@ namespace WritingHelper.Views
                     Frame dbrush = new Frame();
                     dbrush.Width = 40;
                     dbrush.Height = 40;
-                    dbrush.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/NoPadding/postit_outline.xaml", UriKind.Absolute);
+                    dbrush.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/NoPadding/postit_outline.xaml", UriKind.Absolute);
                     Viewbox vb = new Viewbox
                     {
                         Width = 12,
@@ -452,7 +452,7 @@ namespace WritingHelper.Views
                     Frame dbrush = new Frame();
                     dbrush.Width = 21;
                     dbrush.Height = 21;
-                    dbrush.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/NoPadding/task.xaml", UriKind.Absolute);
+                    dbrush.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/NoPadding/task.xaml", UriKind.Absolute);
                     Viewbox vb = new Viewbox
                     {
                         Width = 11,
@@ -484,7 +484,7 @@ namespace WritingHelper.Views
                     };
                     dbrush.Width = 6;
                     dbrush.Height = 6;
-                    dbrush.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/add_section_variant.xaml", UriKind.Absolute);
+                    dbrush.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/add_section_variant.xaml", UriKind.Absolute);
                     Viewbox vb = new Viewbox
                     {
                         Width = 11,
@@ -517,7 +517,7 @@ namespace WritingHelper.Views
                     };
                     dbrush.Width = 6;
                     dbrush.Height = 6;
-                    dbrush.Source = new Uri(@"pack://application:,,/WritingHelper;component/Resources/Frames/Padding/add_subsection_variant.xaml", UriKind.Absolute);
+                    dbrush.Source = new Uri(@"pack://application:,,,/WritingHelper;component/Resources/Frames/Padding/add_subsection_variant.xaml", UriKind.Absolute);
                     Viewbox vb = new Viewbox
                     {
                         Width = 11,
