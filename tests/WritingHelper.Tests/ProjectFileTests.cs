@@ -57,6 +57,19 @@ namespace WritingHelper.Tests
         }
 
         [Fact]
+        public void DamagedProjectOpensFromItsBackupWhichThenStandsAsTheProjectFile()
+        {
+            string path = Path.Combine(folder, "essay.cwp");
+            ProjectDataSerializer.WriteXML(MakeProject("On Rivers"), path);
+            File.Copy(path, Path.Combine(folder, "essay_backup.cwp"));
+            File.WriteAllText(path, "<ProjectDataModel><Proj");
+
+            Assert.Equal("On Rivers", ProjectDataSerializer.ReadXML(path).ProjectTitle);
+            Assert.False(File.Exists(Path.Combine(folder, "essay_backup.cwp")));
+            Assert.Equal("On Rivers", ProjectDataSerializer.ReadXML(path).ProjectTitle);
+        }
+
+        [Fact]
         public void ArchiveHoldsTheProjectFileThatOpensAgain()
         {
             ProjectDataModel project = MakeProject("Archived");
