@@ -425,8 +425,8 @@ namespace WritingHelper.Views {
 
                 }
                 // After the last task the next row is the first child section. Failing that it is
-                // the next sibling of the section, and failing that the next root section after
-                // the parent. This looks only one level up.
+                // the next sibling of the section, and failing that the row after the parent's
+                // whole subtree.
                 if (parentSection.Tasks.IndexOf(taskModel) == parentSection.Tasks.Count - 1) {
                     if (parentSection.ChildSections.Count > 0) {
                         return parentSection.ChildSections[0];
@@ -438,10 +438,7 @@ namespace WritingHelper.Views {
                         } else {
                             // Returns null when the parent is the last root section, since no row
                             // follows.
-                            if (Globals.ProjectData.Sections.IndexOf((parent as SectionModel)) == Globals.ProjectData.Sections.Count - 1) {
-                                return null;
-                            }
-                            return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf((parent as SectionModel) as SectionModel) + 1];
+                            return followingSection(parent as SectionModel);
                         }
 
                     }
@@ -481,10 +478,7 @@ namespace WritingHelper.Views {
                                         return (superParent as SectionModel).ChildSections[(superParent as SectionModel).ChildSections.IndexOf(currentSection) + 1];
                                     }
 
-                                    if (Globals.ProjectData.Sections.IndexOf((superParent as SectionModel)) == Globals.ProjectData.Sections.Count - 1) {
-                                        return null;
-                                    }
-                                    return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf((superParent as SectionModel) as SectionModel) + 1];
+                                    return followingSection(superParent as SectionModel);
                                 }
                                 if (superParent.ToString().Contains("ProjectDataModel")) {
                                     if (Globals.ProjectData.Sections.IndexOf(currentSection) == Globals.ProjectData.Sections.Count - 1) {
@@ -516,10 +510,7 @@ namespace WritingHelper.Views {
                                         return (superParent as SectionModel).ChildSections[(superParent as SectionModel).ChildSections.IndexOf(parentSection) + 1];
                                     }
 
-                                    if (Globals.ProjectData.Sections.IndexOf((superParent as SectionModel)) == Globals.ProjectData.Sections.Count - 1) {
-                                        return null;
-                                    }
-                                    return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf((superParent as SectionModel) as SectionModel) + 1];
+                                    return followingSection(superParent as SectionModel);
                                 }
                                 if (superParent.ToString().Contains("ProjectDataModel")) {
                                     if (Globals.ProjectData.Sections.IndexOf(parentSection) == Globals.ProjectData.Sections.Count - 1) {
@@ -584,14 +575,34 @@ namespace WritingHelper.Views {
                         return parentSection.ChildSections[parentSection.ChildSections.IndexOf(currentSection) + 1];
                     }
 
-                    if (Globals.ProjectData.Sections.IndexOf(parentSection) == Globals.ProjectData.Sections.Count - 1) {
-                        return null;
-                    }
-                    return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf(parentSection) + 1];
+                    return followingSection(parentSection);
                 }
 
             }
             return null;
+        }
+
+        /// <summary>
+        /// Returns the section shown after the whole subtree of the given section: its next
+        /// sibling, else the next sibling of the nearest ancestor that has one, else the next
+        /// root section, or null at the end.
+        /// </summary>
+        private object followingSection(SectionModel section) {
+            SectionModel current = section;
+            object parent = current.getParent();
+            while (parent.ToString().Contains("SectionModel")) {
+                SectionModel parentSection = parent as SectionModel;
+                int index = parentSection.ChildSections.IndexOf(current);
+                if (index != parentSection.ChildSections.Count - 1) {
+                    return parentSection.ChildSections[index + 1];
+                }
+                current = parentSection;
+                parent = current.getParent();
+            }
+            if (Globals.ProjectData.Sections.IndexOf(current) == Globals.ProjectData.Sections.Count - 1) {
+                return null;
+            }
+            return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf(current) + 1];
         }
 
 
