@@ -30,8 +30,7 @@ namespace WritingHelper.Views
 				Adorner[] adorners = layer.GetAdorners(row);
 				if (adorners != null)
 				{
-					Adorner[] array = adorners;
-					foreach (Adorner adorner in array)
+					foreach (Adorner adorner in adorners)
 					{
 						if (adornerName == "")
 						{
@@ -118,23 +117,23 @@ namespace WritingHelper.Views
 		/// </summary>
 		public void updateScrollbar(Point mousePos)
 		{
-			double num = 8.0;
+			double scrollMargin = 8.0;
 			// Snippet rows are told apart by the text of their DataContext's ToString, which is
 			// the type test used throughout this file.
 			if (draggedRow != null && draggedRow.DataContext.ToString().Contains("SnippetModel"))
 			{
-				num = 16.0;
+				scrollMargin = 16.0;
 			}
-			double num2 = scrollViewer.ActualHeight * (num / 600.0);
+			double scrollStep = scrollViewer.ActualHeight * (scrollMargin / 600.0);
 			// The bottom edge allows for twice the grid's bottom margin plus 50 units. The top
 			// edge is the header height plus 50 units.
 			if (mousePos.Y > parentGrid.ActualHeight - parentGrid.Margin.Bottom * 2.0 - 50.0)
 			{
-				scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + num2);
+				scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + scrollStep);
 			}
 			else if (mousePos.Y < 50.0 + structureHeader.ActualHeight)
 			{
-				scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - num2);
+				scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - scrollStep);
 			}
 		}
 
@@ -212,27 +211,27 @@ namespace WritingHelper.Views
 			}
 			// The rows next to the target are looked up before any checks, since dropping between
 			// a row and its neighbour is judged against that neighbour's ancestry.
-			object obj = nextRowContext(target, ignoreSnippets: false);
-			object obj2 = previousRowContext(target);
-			List<object> list = new List<object>();
+			object nextRow = nextRowContext(target, ignoreSnippets: false);
+			object previousRow = previousRowContext(target);
+			List<object> neighbourRows = new List<object>();
 			// Dropping below target puts the item just above the next row. A move is refused if
 			// the source is that row, or that snippet's task, section or parent section.
-			if (!copy && position == "Bottom" && obj != null)
+			if (!copy && position == "Bottom" && nextRow != null)
 			{
-				list.Add(obj);
-				if (obj.ToString().Contains("SnippetModel"))
+				neighbourRows.Add(nextRow);
+				if (nextRow.ToString().Contains("SnippetModel"))
 				{
-					object parent = ((SnippetModel)obj).getParent();
-					list.Add(parent);
+					object parent = ((SnippetModel)nextRow).getParent();
+					neighbourRows.Add(parent);
 					if (parent.ToString().Contains("TaskModel"))
 					{
 						SectionModel parentSection = ((TaskModel)parent).getParentSection();
-						list.Add(parentSection);
+						neighbourRows.Add(parentSection);
 						// Only sections that are not top-level in Globals.ProjectData.Sections
 						// have a parent section, so only then is that parent added.
 						if (!Globals.ProjectData.Sections.Contains(parentSection))
 						{
-							list.Add(parentSection.getParent());
+							neighbourRows.Add(parentSection.getParent());
 						}
 					}
 					if (parent.ToString().Contains("SectionModel"))
@@ -240,31 +239,31 @@ namespace WritingHelper.Views
 						SectionModel sectionModel = parent as SectionModel;
 						if (!Globals.ProjectData.Sections.Contains(sectionModel))
 						{
-							list.Add(sectionModel.getParent());
+							neighbourRows.Add(sectionModel.getParent());
 						}
 					}
 				}
-				if (list.Contains(source.DataContext))
+				if (neighbourRows.Contains(source.DataContext))
 				{
 					return false;
 				}
 			}
 			// The mirror case: dropping above target puts the item just below the previous row,
 			// with the same ancestry checks.
-			if (!copy && position == "Top" && obj2 != null)
+			if (!copy && position == "Top" && previousRow != null)
 			{
-				list.Add(obj2);
-				if (obj2.ToString().Contains("SnippetModel"))
+				neighbourRows.Add(previousRow);
+				if (previousRow.ToString().Contains("SnippetModel"))
 				{
-					object parent2 = ((SnippetModel)obj2).getParent();
-					list.Add(parent2);
+					object parent2 = ((SnippetModel)previousRow).getParent();
+					neighbourRows.Add(parent2);
 					if (parent2.ToString().Contains("TaskModel"))
 					{
 						SectionModel parentSection2 = ((TaskModel)parent2).getParentSection();
-						list.Add(parentSection2);
+						neighbourRows.Add(parentSection2);
 						if (!Globals.ProjectData.Sections.Contains(parentSection2))
 						{
-							list.Add(parentSection2.getParent());
+							neighbourRows.Add(parentSection2.getParent());
 						}
 					}
 					if (parent2.ToString().Contains("SectionModel"))
@@ -272,57 +271,57 @@ namespace WritingHelper.Views
 						SectionModel sectionModel2 = parent2 as SectionModel;
 						if (!Globals.ProjectData.Sections.Contains(sectionModel2))
 						{
-							list.Add(sectionModel2.getParent());
+							neighbourRows.Add(sectionModel2.getParent());
 						}
 					}
 				}
-				if (list.Contains(source.DataContext))
+				if (neighbourRows.Contains(source.DataContext))
 				{
 					return false;
 				}
 			}
-			SectionModel sectionModel3 = null;
-			TaskModel taskModel = null;
-			SnippetModel snippetModel = null;
+			SectionModel sourceSection = null;
+			TaskModel sourceTask = null;
+			SnippetModel sourceSnippet = null;
 			// Exactly one of the source variables, and one of the target variables, becomes
 			// non-null, chosen by the model type name.
 			if (source.DataContext.ToString().Contains("SectionModel"))
 			{
-				sectionModel3 = (source.DataContext as SectionModel);
+				sourceSection = (source.DataContext as SectionModel);
 			}
 			if (source.DataContext.ToString().Contains("TaskModel"))
 			{
-				taskModel = (source.DataContext as TaskModel);
+				sourceTask = (source.DataContext as TaskModel);
 			}
 			if (source.DataContext.ToString().Contains("SnippetModel"))
 			{
-				snippetModel = (source.DataContext as SnippetModel);
+				sourceSnippet = (source.DataContext as SnippetModel);
 			}
-			SectionModel sectionModel4 = null;
-			TaskModel taskModel2 = null;
-			SnippetModel snippetModel2 = null;
+			SectionModel targetSection = null;
+			TaskModel targetTask = null;
+			SnippetModel targetSnippet = null;
 			if (target.DataContext.ToString().Contains("SectionModel"))
 			{
-				sectionModel4 = (target.DataContext as SectionModel);
+				targetSection = (target.DataContext as SectionModel);
 			}
 			if (target.DataContext.ToString().Contains("TaskModel"))
 			{
-				taskModel2 = (target.DataContext as TaskModel);
+				targetTask = (target.DataContext as TaskModel);
 			}
 			if (target.DataContext.ToString().Contains("SnippetModel"))
 			{
-				snippetModel2 = (target.DataContext as SnippetModel);
+				targetSnippet = (target.DataContext as SnippetModel);
 			}
 			// A snippet source returns at this point, so the later snippet-source block from the
 			// next one onward is never reached. A snippet may go anywhere except above the
 			// top-level section at index 2, or onto itself when moving.
-			if (snippetModel != null)
+			if (sourceSnippet != null)
 			{
-				if (sectionModel4 != null && Globals.ProjectData.Sections.Contains(sectionModel4) && Globals.ProjectData.Sections.IndexOf(sectionModel4) == 2 && position == "Top")
+				if (targetSection != null && Globals.ProjectData.Sections.Contains(targetSection) && Globals.ProjectData.Sections.IndexOf(targetSection) == 2 && position == "Top")
 				{
 					return false;
 				}
-				if (snippetModel2 != null && snippetModel == snippetModel2 && !copy)
+				if (targetSnippet != null && sourceSnippet == targetSnippet && !copy)
 				{
 					return false;
 				}
@@ -331,87 +330,87 @@ namespace WritingHelper.Views
 			// Below an expanded section, the next row is its first child. So only a child of the
 			// right kind may go there: a snippet when snippets are shown, a task when the section
 			// has tasks.
-			if (sectionModel4 != null && position == "Bottom")
+			if (targetSection != null && position == "Bottom")
 			{
-				if (snippetModel == null && sectionModel4.Snippets.Count > 0 && AllowSnippets)
+				if (sourceSnippet == null && targetSection.Snippets.Count > 0 && AllowSnippets)
 				{
 					return false;
 				}
-				if (taskModel == null && sectionModel4.Tasks.Count > 0)
+				if (sourceTask == null && targetSection.Tasks.Count > 0)
 				{
 					return false;
 				}
 			}
-			if (taskModel2 != null && position == "Bottom" && snippetModel == null && taskModel2.Snippets.Count > 0 && AllowSnippets)
+			if (targetTask != null && position == "Bottom" && sourceSnippet == null && targetTask.Snippets.Count > 0 && AllowSnippets)
 			{
 				return false;
 			}
-			if (snippetModel2 != null)
+			if (targetSnippet != null)
 			{
-				object parent3 = snippetModel2.getParent();
+				object parent3 = targetSnippet.getParent();
 				if (parent3.ToString().Contains("SectionModel"))
 				{
 					// Above a section's first snippet, only a snippet may go, because the section
 					// header sits there.
-					if ((parent3 as SectionModel).Snippets.IndexOf(snippetModel2) == 0 && position == "Top" && snippetModel == null)
+					if ((parent3 as SectionModel).Snippets.IndexOf(targetSnippet) == 0 && position == "Top" && sourceSnippet == null)
 					{
 						return false;
 					}
-					if ((parent3 as SectionModel).Tasks.Count > 0 && position == "Bottom" && snippetModel == null && taskModel == null)
+					if ((parent3 as SectionModel).Tasks.Count > 0 && position == "Bottom" && sourceSnippet == null && sourceTask == null)
 					{
 						return false;
 					}
 				}
 				if (parent3.ToString().Contains("TaskModel"))
 				{
-					if ((parent3 as TaskModel).Snippets.IndexOf(snippetModel2) == 0 && position == "Top" && snippetModel == null && taskModel == null)
+					if ((parent3 as TaskModel).Snippets.IndexOf(targetSnippet) == 0 && position == "Top" && sourceSnippet == null && sourceTask == null)
 					{
 						return false;
 					}
 					// Below a task's snippet, non-snippet, non-task rows may only go after the
 					// very last snippet of the section's last task.
-					if (((parent3 as TaskModel).Snippets.IndexOf(snippetModel2) != (parent3 as TaskModel).Snippets.Count - 1 || (parent3 as TaskModel).getParentSection().Tasks.IndexOf(parent3 as TaskModel) != (parent3 as TaskModel).getParentSection().Tasks.Count - 1) && position == "Bottom" && snippetModel == null && taskModel == null)
+					if (((parent3 as TaskModel).Snippets.IndexOf(targetSnippet) != (parent3 as TaskModel).Snippets.Count - 1 || (parent3 as TaskModel).getParentSection().Tasks.IndexOf(parent3 as TaskModel) != (parent3 as TaskModel).getParentSection().Tasks.Count - 1) && position == "Bottom" && sourceSnippet == null && sourceTask == null)
 					{
 						return false;
 					}
 				}
 			}
 			// Above a section's first task, only a task or a snippet may go.
-			if (taskModel2 != null && taskModel2.getParentSection().Tasks.IndexOf(taskModel2) == 0 && position == "Top" && taskModel == null && snippetModel == null)
+			if (targetTask != null && targetTask.getParentSection().Tasks.IndexOf(targetTask) == 0 && position == "Top" && sourceTask == null && sourceSnippet == null)
 			{
 				return false;
 			}
-			if (sectionModel4 != null)
+			if (targetSection != null)
 			{
-				if (sectionModel3 != null && position == "Bottom" && sectionModel4.Tasks.Count > 0)
+				if (sourceSection != null && position == "Bottom" && targetSection.Tasks.Count > 0)
 				{
 					return false;
 				}
-				if (sectionModel3 != null && position == "Bottom" && sectionModel4.Snippets.Count > 0 && AllowSnippets)
+				if (sourceSection != null && position == "Bottom" && targetSection.Snippets.Count > 0 && AllowSnippets)
 				{
 					return false;
 				}
 			}
-			if (snippetModel != null)
+			if (sourceSnippet != null)
 			{
-				if (sectionModel4 != null && Globals.ProjectData.Sections.Contains(sectionModel4) && Globals.ProjectData.Sections.IndexOf(sectionModel4) == 2)
+				if (targetSection != null && Globals.ProjectData.Sections.Contains(targetSection) && Globals.ProjectData.Sections.IndexOf(targetSection) == 2)
 				{
 					return false;
 				}
-				if (snippetModel2 != null)
+				if (targetSnippet != null)
 				{
-					if (snippetModel == snippetModel2 && !copy)
+					if (sourceSnippet == targetSnippet && !copy)
 					{
 						return false;
 					}
-					object parent4 = snippetModel.getParent();
-					object parent5 = snippetModel2.getParent();
+					object parent4 = sourceSnippet.getParent();
+					object parent5 = targetSnippet.getParent();
 					if (parent4 == parent5)
 					{
 						if (parent4.ToString().Contains("SectionModel"))
 						{
-							int num = (parent4 as SectionModel).Snippets.IndexOf(snippetModel);
-							int num2 = (parent5 as SectionModel).Snippets.IndexOf(snippetModel2);
+							int num = (parent4 as SectionModel).Snippets.IndexOf(sourceSnippet);
+							int num2 = (parent5 as SectionModel).Snippets.IndexOf(targetSnippet);
 							if (position == "Top" && num == num2 - 1 && !copy)
 							{
 								return false;
@@ -423,8 +422,8 @@ namespace WritingHelper.Views
 						}
 						if (parent4.ToString().Contains("TaskModel"))
 						{
-							int num3 = (parent4 as TaskModel).Snippets.IndexOf(snippetModel);
-							int num4 = (parent5 as TaskModel).Snippets.IndexOf(snippetModel2);
+							int num3 = (parent4 as TaskModel).Snippets.IndexOf(sourceSnippet);
+							int num4 = (parent5 as TaskModel).Snippets.IndexOf(targetSnippet);
 							if (position == "Top" && num3 == num4 - 1 && !copy)
 							{
 								return false;
@@ -437,18 +436,18 @@ namespace WritingHelper.Views
 					}
 					return true;
 				}
-				if (taskModel2 != null)
+				if (targetTask != null)
 				{
-					if (position == "Bottom" && taskModel2.Snippets.Count > 0 && taskModel2.Snippets[taskModel2.Snippets.Count - 1] == snippetModel && !copy)
+					if (position == "Bottom" && targetTask.Snippets.Count > 0 && targetTask.Snippets[targetTask.Snippets.Count - 1] == sourceSnippet && !copy)
 					{
 						return false;
 					}
 					if (position == "Top")
 					{
-						SectionModel parentSection3 = taskModel2.getParentSection();
-						if (parentSection3.Tasks[0] == taskModel2)
+						SectionModel parentSection3 = targetTask.getParentSection();
+						if (parentSection3.Tasks[0] == targetTask)
 						{
-							if (parentSection3.Snippets.Count > 0 && parentSection3.Snippets[parentSection3.Snippets.Count - 1] == snippetModel && !copy)
+							if (parentSection3.Snippets.Count > 0 && parentSection3.Snippets[parentSection3.Snippets.Count - 1] == sourceSnippet && !copy)
 							{
 								return false;
 							}
@@ -456,22 +455,22 @@ namespace WritingHelper.Views
 						else
 						{
 							TaskModel taskModel3 = parentSection3.Tasks[parentSection3.Tasks.Count - 1];
-							if (taskModel3.Snippets.Count > 0 && taskModel3.Snippets[taskModel3.Snippets.Count - 1] == snippetModel && !copy)
+							if (taskModel3.Snippets.Count > 0 && taskModel3.Snippets[taskModel3.Snippets.Count - 1] == sourceSnippet && !copy)
 							{
 								return false;
 							}
 						}
 					}
 				}
-				if (sectionModel4 != null)
+				if (targetSection != null)
 				{
-					if (position == "Bottom" && sectionModel4.Snippets.Count > 0 && sectionModel4.Snippets[sectionModel4.Snippets.Count - 1] == snippetModel && !copy)
+					if (position == "Bottom" && targetSection.Snippets.Count > 0 && targetSection.Snippets[targetSection.Snippets.Count - 1] == sourceSnippet && !copy)
 					{
 						return false;
 					}
 					if (position == "Top")
 					{
-						object parent6 = sectionModel4.getParent();
+						object parent6 = targetSection.getParent();
 						SectionModel sectionModel5 = null;
 						ProjectDataModel projectDataModel = null;
 						if (parent6.ToString().Contains("SectionModel"))
@@ -484,23 +483,23 @@ namespace WritingHelper.Views
 						}
 						if (projectDataModel != null)
 						{
-							if (projectDataModel.Sections[2] == sectionModel4)
+							if (projectDataModel.Sections[2] == targetSection)
 							{
 								return false;
 							}
-							SectionModel sectionModel6 = projectDataModel.Sections[projectDataModel.Sections.IndexOf(sectionModel4) - 1];
+							SectionModel sectionModel6 = projectDataModel.Sections[projectDataModel.Sections.IndexOf(targetSection) - 1];
 							if (sectionModel6.ChildSections.Count > 0)
 							{
 								SectionModel sectionModel7 = sectionModel6.ChildSections[sectionModel6.ChildSections.Count - 1];
 								if (sectionModel7.Tasks.Count > 0)
 								{
 									TaskModel taskModel4 = sectionModel7.Tasks[sectionModel7.Tasks.Count - 1];
-									if (taskModel4.Snippets.Count > 0 && taskModel4.Snippets[taskModel4.Snippets.Count - 1] == snippetModel && !copy)
+									if (taskModel4.Snippets.Count > 0 && taskModel4.Snippets[taskModel4.Snippets.Count - 1] == sourceSnippet && !copy)
 									{
 										return false;
 									}
 								}
-								else if (sectionModel7.Snippets.Count > 0 && sectionModel7.Snippets[sectionModel7.Snippets.Count - 1] == snippetModel && !copy)
+								else if (sectionModel7.Snippets.Count > 0 && sectionModel7.Snippets[sectionModel7.Snippets.Count - 1] == sourceSnippet && !copy)
 								{
 									return false;
 								}
@@ -508,45 +507,45 @@ namespace WritingHelper.Views
 							else if (sectionModel6.Tasks.Count > 0)
 							{
 								TaskModel taskModel5 = sectionModel6.Tasks[sectionModel6.Tasks.Count - 1];
-								if (taskModel5.Snippets.Count > 0 && taskModel5.Snippets[taskModel5.Snippets.Count - 1] == snippetModel && !copy)
+								if (taskModel5.Snippets.Count > 0 && taskModel5.Snippets[taskModel5.Snippets.Count - 1] == sourceSnippet && !copy)
 								{
 									return false;
 								}
 							}
-							else if (sectionModel6.Snippets.Count > 0 && sectionModel6.Snippets[sectionModel6.Snippets.Count - 1] == snippetModel && !copy)
+							else if (sectionModel6.Snippets.Count > 0 && sectionModel6.Snippets[sectionModel6.Snippets.Count - 1] == sourceSnippet && !copy)
 							{
 								return false;
 							}
 						}
 						if (sectionModel5 != null)
 						{
-							if (sectionModel5.ChildSections[0] == sectionModel4)
+							if (sectionModel5.ChildSections[0] == targetSection)
 							{
 								if (sectionModel5.Tasks.Count > 0)
 								{
 									TaskModel taskModel6 = sectionModel5.Tasks[sectionModel5.Tasks.Count - 1];
-									if (taskModel6.Snippets.Count > 0 && taskModel6.Snippets[taskModel6.Snippets.Count - 1] == snippetModel && !copy)
+									if (taskModel6.Snippets.Count > 0 && taskModel6.Snippets[taskModel6.Snippets.Count - 1] == sourceSnippet && !copy)
 									{
 										return false;
 									}
 								}
-								else if (sectionModel5.Snippets.Count > 0 && sectionModel5.Snippets[sectionModel5.Snippets.Count - 1] == snippetModel && !copy)
+								else if (sectionModel5.Snippets.Count > 0 && sectionModel5.Snippets[sectionModel5.Snippets.Count - 1] == sourceSnippet && !copy)
 								{
 									return false;
 								}
 							}
 							else
 							{
-								SectionModel sectionModel8 = sectionModel5.ChildSections[sectionModel5.ChildSections.IndexOf(sectionModel4) - 1];
+								SectionModel sectionModel8 = sectionModel5.ChildSections[sectionModel5.ChildSections.IndexOf(targetSection) - 1];
 								if (sectionModel8.Tasks.Count > 0)
 								{
 									TaskModel taskModel7 = sectionModel8.Tasks[sectionModel8.Tasks.Count - 1];
-									if (taskModel7.Snippets.Count > 0 && taskModel7.Snippets[taskModel7.Snippets.Count - 1] == snippetModel && !copy)
+									if (taskModel7.Snippets.Count > 0 && taskModel7.Snippets[taskModel7.Snippets.Count - 1] == sourceSnippet && !copy)
 									{
 										return false;
 									}
 								}
-								else if (sectionModel8.Snippets.Count > 0 && sectionModel8.Snippets[sectionModel8.Snippets.Count - 1] == snippetModel && !copy)
+								else if (sectionModel8.Snippets.Count > 0 && sectionModel8.Snippets[sectionModel8.Snippets.Count - 1] == sourceSnippet && !copy)
 								{
 									return false;
 								}
@@ -557,19 +556,19 @@ namespace WritingHelper.Views
 			}
 			// A task or section dropped next to a snippet. The drop is refused when the snippet
 			// lives under the dragged task or section, or one level below the dragged section.
-			if (snippetModel2 != null)
+			if (targetSnippet != null)
 			{
-				object parent7 = snippetModel2.getParent();
+				object parent7 = targetSnippet.getParent();
 				SectionModel sectionModel9 = null;
 				TaskModel taskModel8 = null;
 				if (parent7.ToString().Contains("SectionModel"))
 				{
 					sectionModel9 = (parent7 as SectionModel);
-					if (sectionModel3 == sectionModel9)
+					if (sourceSection == sectionModel9)
 					{
 						return false;
 					}
-					if (!Globals.ProjectData.Sections.Contains(sectionModel9) && sectionModel3 == (sectionModel9.getParent() as SectionModel))
+					if (!Globals.ProjectData.Sections.Contains(sectionModel9) && sourceSection == (sectionModel9.getParent() as SectionModel))
 					{
 						return false;
 					}
@@ -577,16 +576,16 @@ namespace WritingHelper.Views
 				if (parent7.ToString().Contains("TaskModel"))
 				{
 					taskModel8 = (parent7 as TaskModel);
-					if (taskModel == taskModel8)
+					if (sourceTask == taskModel8)
 					{
 						return false;
 					}
 					SectionModel parentSection4 = taskModel8.getParentSection();
-					if (sectionModel3 == parentSection4)
+					if (sourceSection == parentSection4)
 					{
 						return false;
 					}
-					if (!Globals.ProjectData.Sections.Contains(parentSection4) && sectionModel3 == (parentSection4.getParent() as SectionModel))
+					if (!Globals.ProjectData.Sections.Contains(parentSection4) && sourceSection == (parentSection4.getParent() as SectionModel))
 					{
 						return false;
 					}
@@ -595,11 +594,11 @@ namespace WritingHelper.Views
 				{
 					// Below the last snippet of its parent is allowed. Any other position next to
 					// a snippet is allowed only when copying.
-					if (sectionModel9 != null && sectionModel9.Snippets.IndexOf(snippetModel2) == sectionModel9.Snippets.Count - 1)
+					if (sectionModel9 != null && sectionModel9.Snippets.IndexOf(targetSnippet) == sectionModel9.Snippets.Count - 1)
 					{
 						return true;
 					}
-					if (taskModel8 != null && taskModel8.Snippets.IndexOf(snippetModel2) == taskModel8.Snippets.Count - 1)
+					if (taskModel8 != null && taskModel8.Snippets.IndexOf(targetSnippet) == taskModel8.Snippets.Count - 1)
 					{
 						return true;
 					}
@@ -613,10 +612,10 @@ namespace WritingHelper.Views
 			// Sections are compared by their parent, which is the second-to-last entry of the path
 			// from getPathToSection; a one-entry path means top level. A move is refused onto
 			// itself, into an adjacent slot that keeps its place, or into its own descendants.
-			if (sectionModel3 != null && sectionModel4 != null && !delete)
+			if (sourceSection != null && targetSection != null && !delete)
 			{
-				List<SectionModel> pathToSection = getPathToSection(sectionModel3.SectionID.ToString());
-				List<SectionModel> pathToSection2 = getPathToSection(sectionModel4.SectionID.ToString());
+				List<SectionModel> pathToSection = getPathToSection(sourceSection.SectionID.ToString());
+				List<SectionModel> pathToSection2 = getPathToSection(targetSection.SectionID.ToString());
 				SectionModel sectionModel10 = null;
 				SectionModel sectionModel11 = null;
 				ProjectDataModel projectDataModel2 = null;
@@ -635,8 +634,8 @@ namespace WritingHelper.Views
 				int num5 = 0;
 				// num5 is the target's index among its siblings, under its parent section or in
 				// the project's top-level list.
-				num5 = ((sectionModel11 == null) ? projectDataModel2.Sections.IndexOf(sectionModel4) : sectionModel11.ChildSections.IndexOf(sectionModel4));
-				if (sectionModel3 == sectionModel4 && !copy)
+				num5 = ((sectionModel11 == null) ? projectDataModel2.Sections.IndexOf(targetSection) : sectionModel11.ChildSections.IndexOf(targetSection));
+				if (sourceSection == targetSection && !copy)
 				{
 					return false;
 				}
@@ -644,11 +643,11 @@ namespace WritingHelper.Views
 				{
 					if (sectionModel10 == sectionModel11)
 					{
-						if (position == "Top" && num5 == sectionModel11.ChildSections.IndexOf(sectionModel3) + 1 && !copy)
+						if (position == "Top" && num5 == sectionModel11.ChildSections.IndexOf(sourceSection) + 1 && !copy)
 						{
 							return false;
 						}
-						if (position == "Bottom" && num5 == sectionModel11.ChildSections.IndexOf(sectionModel3) - 1 && !copy)
+						if (position == "Bottom" && num5 == sectionModel11.ChildSections.IndexOf(sourceSection) - 1 && !copy)
 						{
 							return false;
 						}
@@ -656,29 +655,29 @@ namespace WritingHelper.Views
 				}
 				else if (sectionModel10 == null && sectionModel11 == null)
 				{
-					if (position == "Top" && num5 == projectDataModel2.Sections.IndexOf(sectionModel3) + 1 && !copy)
+					if (position == "Top" && num5 == projectDataModel2.Sections.IndexOf(sourceSection) + 1 && !copy)
 					{
 						return false;
 					}
-					if (position == "Bottom" && num5 == projectDataModel2.Sections.IndexOf(sectionModel3) - 1 && !copy)
+					if (position == "Bottom" && num5 == projectDataModel2.Sections.IndexOf(sourceSection) - 1 && !copy)
 					{
 						return false;
 					}
 				}
-				if (sectionModel3.getDescendants(sectionModel3).Contains(sectionModel4) && !copy)
+				if (sourceSection.getDescendants(sourceSection).Contains(targetSection) && !copy)
 				{
 					return false;
 				}
 			}
-			if (taskModel != null && !delete)
+			if (sourceTask != null && !delete)
 			{
 				// As with snippets, nothing but a copy may go above the top-level section at index
 				// 2.
-				if (sectionModel4 != null && Globals.ProjectData.Sections.Contains(sectionModel4) && Globals.ProjectData.Sections.IndexOf(sectionModel4) == 2 && position == "Top")
+				if (targetSection != null && Globals.ProjectData.Sections.Contains(targetSection) && Globals.ProjectData.Sections.IndexOf(targetSection) == 2 && position == "Top")
 				{
 					return false;
 				}
-				if (taskModel == taskModel2 && !copy)
+				if (sourceTask == targetTask && !copy)
 				{
 					return false;
 				}
@@ -686,14 +685,14 @@ namespace WritingHelper.Views
 			// A section dropped next to a task is only allowed after the last task of its section
 			// or before the first one. It then gets the same checks against adjacent slots and
 			// descendants as the section-on-section case. Any middle position is refused.
-			if (taskModel2 != null && taskModel == null && sectionModel3 != null && !delete)
+			if (targetTask != null && sourceTask == null && sourceSection != null && !delete)
 			{
-				SectionModel parentSection5 = taskModel2.getParentSection();
+				SectionModel parentSection5 = targetTask.getParentSection();
 				if (position == "Bottom")
 				{
-					if (parentSection5.Tasks.IndexOf(taskModel2) == parentSection5.Tasks.Count - 1)
+					if (parentSection5.Tasks.IndexOf(targetTask) == parentSection5.Tasks.Count - 1)
 					{
-						List<SectionModel> pathToSection3 = getPathToSection(sectionModel3.SectionID.ToString());
+						List<SectionModel> pathToSection3 = getPathToSection(sourceSection.SectionID.ToString());
 						List<SectionModel> pathToSection4 = getPathToSection(parentSection5.SectionID.ToString());
 						SectionModel sectionModel12 = null;
 						SectionModel sectionModel13 = null;
@@ -712,7 +711,7 @@ namespace WritingHelper.Views
 						}
 						int num6 = 0;
 						num6 = ((sectionModel13 == null) ? projectDataModel3.Sections.IndexOf(parentSection5) : sectionModel13.ChildSections.IndexOf(parentSection5));
-						if (sectionModel3 == parentSection5 && !copy)
+						if (sourceSection == parentSection5 && !copy)
 						{
 							return false;
 						}
@@ -720,11 +719,11 @@ namespace WritingHelper.Views
 						{
 							if (sectionModel12 == sectionModel13)
 							{
-								if (position == "Top" && num6 == sectionModel13.ChildSections.IndexOf(sectionModel3) + 1 && !copy)
+								if (position == "Top" && num6 == sectionModel13.ChildSections.IndexOf(sourceSection) + 1 && !copy)
 								{
 									return false;
 								}
-								if (position == "Bottom" && num6 == sectionModel13.ChildSections.IndexOf(sectionModel3) - 1 && !copy)
+								if (position == "Bottom" && num6 == sectionModel13.ChildSections.IndexOf(sourceSection) - 1 && !copy)
 								{
 									return false;
 								}
@@ -732,16 +731,16 @@ namespace WritingHelper.Views
 						}
 						else if (sectionModel12 == null && sectionModel13 == null)
 						{
-							if (position == "Top" && num6 == projectDataModel3.Sections.IndexOf(sectionModel3) + 1 && !copy)
+							if (position == "Top" && num6 == projectDataModel3.Sections.IndexOf(sourceSection) + 1 && !copy)
 							{
 								return false;
 							}
-							if (position == "Bottom" && num6 == projectDataModel3.Sections.IndexOf(sectionModel3) - 1 && !copy)
+							if (position == "Bottom" && num6 == projectDataModel3.Sections.IndexOf(sourceSection) - 1 && !copy)
 							{
 								return false;
 							}
 						}
-						if (sectionModel3.getDescendants(sectionModel3).Contains(parentSection5) && !copy)
+						if (sourceSection.getDescendants(sourceSection).Contains(parentSection5) && !copy)
 						{
 							return false;
 						}
@@ -753,9 +752,9 @@ namespace WritingHelper.Views
 				}
 				else if (position == "Top")
 				{
-					if (parentSection5.Tasks.IndexOf(taskModel2) == 0)
+					if (parentSection5.Tasks.IndexOf(targetTask) == 0)
 					{
-						List<SectionModel> pathToSection5 = getPathToSection(sectionModel3.SectionID.ToString());
+						List<SectionModel> pathToSection5 = getPathToSection(sourceSection.SectionID.ToString());
 						List<SectionModel> pathToSection6 = getPathToSection(parentSection5.SectionID.ToString());
 						SectionModel sectionModel14 = null;
 						SectionModel sectionModel15 = null;
@@ -774,7 +773,7 @@ namespace WritingHelper.Views
 						}
 						int num7 = 0;
 						num7 = ((sectionModel15 == null) ? projectDataModel4.Sections.IndexOf(parentSection5) : sectionModel15.ChildSections.IndexOf(parentSection5));
-						if (sectionModel3 == parentSection5 && !copy)
+						if (sourceSection == parentSection5 && !copy)
 						{
 							return false;
 						}
@@ -786,17 +785,17 @@ namespace WritingHelper.Views
 								// is judged as landing right after parentSection5. The move is
 								// refused when the source already follows parentSection5 directly
 								// in the same parent.
-								if (num7 == sectionModel15.ChildSections.IndexOf(sectionModel3) - 1 && !copy)
+								if (num7 == sectionModel15.ChildSections.IndexOf(sourceSection) - 1 && !copy)
 								{
 									return false;
 								}
 							}
 						}
-						else if (sectionModel14 == null && sectionModel15 == null && num7 == projectDataModel4.Sections.IndexOf(sectionModel3) - 1 && !copy)
+						else if (sectionModel14 == null && sectionModel15 == null && num7 == projectDataModel4.Sections.IndexOf(sourceSection) - 1 && !copy)
 						{
 							return false;
 						}
-						if (sectionModel3.getDescendants(sectionModel3).Contains(parentSection5) && !copy)
+						if (sourceSection.getDescendants(sourceSection).Contains(parentSection5) && !copy)
 						{
 							return false;
 						}
