@@ -73,7 +73,7 @@ namespace WritingHelper.Views
             // owner, and only when that snippet is the last row before the next section.
             if (sourceSection != null && targetSnippet != null && !delete)
             {
-                dynamic snippetBot = targetSnippet.getParent();
+                object snippetOwner = targetSnippet.getParent();
                 SectionModel parSection = null;
                 TaskModel parTask = null;
                 // A section can never go above a snippet, because the snippet belongs to the
@@ -83,9 +83,9 @@ namespace WritingHelper.Views
                     setAvaliableMenuButtons();
                     return;
                 }
-                if (snippetBot.ToString().Contains("SectionModel"))
+                if (snippetOwner.ToString().Contains("SectionModel"))
                 {
-                    parSection = snippetBot as SectionModel;
+                    parSection = snippetOwner as SectionModel;
                     // For a top-level parent that has child sections, the move only happens when
                     // the target is its last snippet and it has no tasks; otherwise the drop is
                     // silently ignored.
@@ -133,7 +133,7 @@ namespace WritingHelper.Views
                         }
                         else
                         {
-                            dynamic grandSection = parSection.getParent();
+                            object grandSection = parSection.getParent();
                             if (!copy)
                             {
                                 moveSection(sourceSection, parSection, position, true);
@@ -147,9 +147,9 @@ namespace WritingHelper.Views
                 }
                 // A snippet owned by a task only accepts a section below it when it is the last
                 // snippet of the last task, which is the final row of that task's section.
-                if (snippetBot.ToString().Contains("TaskModel"))
+                if (snippetOwner.ToString().Contains("TaskModel"))
                 {
-                    parTask = snippetBot as TaskModel;
+                    parTask = snippetOwner as TaskModel;
                     SectionModel parTaskSection = parTask.getParentSection();
                     if (parTask.Snippets.IndexOf(targetSnippet) == parTask.Snippets.Count - 1 
                         && parTaskSection.Tasks.IndexOf(parTask) == parTaskSection.Tasks.Count - 1)
@@ -173,12 +173,12 @@ namespace WritingHelper.Views
             // moveTask to skip its own snippet-block checks.
             if (sourceTask != null && targetSnippet != null && !delete)
             {
-                dynamic snippetBot = targetSnippet.getParent();
+                object snippetOwner = targetSnippet.getParent();
                 SectionModel parSection = null;
                 TaskModel parTask = null;
-                if (snippetBot.ToString().Contains("SectionModel"))
+                if (snippetOwner.ToString().Contains("SectionModel"))
                 {
-                    parSection = snippetBot as SectionModel;
+                    parSection = snippetOwner as SectionModel;
                     if (parSection.Snippets.IndexOf(targetSnippet) == parSection.Snippets.Count - 1)
                     {
                         if (!copy)
@@ -191,9 +191,9 @@ namespace WritingHelper.Views
                         }
                     }
                 }
-                if (snippetBot.ToString().Contains("TaskModel"))
+                if (snippetOwner.ToString().Contains("TaskModel"))
                 {
-                    parTask = snippetBot as TaskModel;
+                    parTask = snippetOwner as TaskModel;
                     if (parTask.Snippets.IndexOf(targetSnippet) == parTask.Snippets.Count - 1)
                     {
                         if (!copy)
@@ -405,7 +405,7 @@ namespace WritingHelper.Views
 
                     // Unlinking happens last, after the contents have been moved out, so the
                     // section's children can still be reached until this point.
-                    dynamic parent = sourceSection.getParent();
+                    object parent = sourceSection.getParent();
                     if (parent.ToString().Contains("SectionModel"))
                     {
                         (parent as SectionModel).ChildSections.Remove(sourceSection);
@@ -454,7 +454,7 @@ namespace WritingHelper.Views
                             }
                         }
                     }
-                    dynamic snippetParent = sourceSnippet.getParent();
+                    object snippetParent = sourceSnippet.getParent();
 
                     if (snippetParent.ToString().Contains("SectionModel"))
                     {
@@ -510,7 +510,7 @@ namespace WritingHelper.Views
             }
             if (targetTask != null)
             {
-                dynamic parent = sourceSnippet.getParent();//can be a section or a task
+                object parent = sourceSnippet.getParent();//can be a section or a task
                 SectionModel pSection = null;
                 TaskModel pTask = null;
                 if (parent.ToString().Contains("SectionModel"))
@@ -553,7 +553,7 @@ namespace WritingHelper.Views
             }
             if (targetSection != null)
             {
-                dynamic parent = sourceSnippet.getParent();
+                object parent = sourceSnippet.getParent();
                 SectionModel pSection = null;
                 TaskModel pTask = null;
                 if (parent.ToString().Contains("SectionModel"))
@@ -565,7 +565,7 @@ namespace WritingHelper.Views
                     pTask = parent as TaskModel;
                 }
 
-                dynamic grandParent = targetSection.getParent();
+                object grandParent = targetSection.getParent();
                 SectionModel gSection = null;
                 ProjectDataModel gProject = null;
                 if (grandParent.ToString().Contains("SectionModel"))
@@ -690,7 +690,7 @@ namespace WritingHelper.Views
             }
             if (targetSnippet != null)
             {
-                dynamic sourceSnippetParent = sourceSnippet.getParent();
+                object sourceSnippetParent = sourceSnippet.getParent();
                 SectionModel sSection = null;
                 TaskModel sTask = null;
                 if (sourceSnippetParent.ToString().Contains("SectionModel"))
@@ -702,7 +702,7 @@ namespace WritingHelper.Views
                     sTask = sourceSnippetParent as TaskModel;
                 }
 
-                dynamic targetSnippetParent = targetSnippet.getParent();
+                object targetSnippetParent = targetSnippet.getParent();
                 SectionModel tSection = null;
                 TaskModel tTask = null;
                 if (targetSnippetParent.ToString().Contains("SectionModel"))
@@ -1005,7 +1005,7 @@ namespace WritingHelper.Views
                 // owner. Otherwise the task would land in the middle of the snippet block.
                 if (targetSnippet != null)
                 {
-                    dynamic snippetParent = targetSnippet.getParent();
+                    object snippetParent = targetSnippet.getParent();
                     if (snippetParent.ToString().Contains("SectionModel") && ((SectionModel)snippetParent).Snippets.IndexOf(targetSnippet) != ((SectionModel)snippetParent).Snippets.Count - 1)
                     {
                         validPlacement = false;
@@ -1036,7 +1036,7 @@ namespace WritingHelper.Views
                     sourceTask.getParentSection().Tasks.Remove(sourceTask);
                     if (targetSnippet != null)
                     {
-                        dynamic snippetParent = targetSnippet.getParent();
+                        object snippetParent = targetSnippet.getParent();
                         if (snippetParent.ToString().Contains("SectionModel"))
                         {
                             targetSection = snippetParent as SectionModel;
