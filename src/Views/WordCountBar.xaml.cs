@@ -17,7 +17,6 @@ namespace WritingHelper.Views
     {
 
         #region Properties and Variables
-        private int filterItemIndex = 0;
         #endregion
 
         public WordCountBar()
@@ -232,7 +231,7 @@ namespace WritingHelper.Views
 
             if (totalWordCount > 0 == true)
             {
-                return (double.Parse(wordCount.ToString()) / double.Parse(totalWordCount.ToString()) * 100);
+                return ((double)wordCount / totalWordCount * 100);
             }
             else
             {
@@ -254,11 +253,11 @@ namespace WritingHelper.Views
             // then sits left of the bar's end.
             if (totalWordCount >= Globals.ProjectData.WordCount == true && totalWordCount > 0)
             {
-                return (double.Parse(wordCount.ToString()) / double.Parse(totalWordCount.ToString()) * 100);
+                return ((double)wordCount / totalWordCount * 100);
             }
             else if (Globals.ProjectData.WordCount > 0 == true)
             {
-                return (double.Parse(wordCount.ToString()) / double.Parse(Globals.ProjectData.WordCount.ToString()) * 100);
+                return ((double)wordCount / Globals.ProjectData.WordCount * 100);
             }
             else
             {
@@ -275,8 +274,7 @@ namespace WritingHelper.Views
         /// <summary>
         /// Rejects the first two root sections, by their position in the project's sections, and
         /// accepts every later one. This matches the IndexOf checks in the counting methods, which
-        /// also leave out the first two root sections. The counter is a field and only ever goes up
-        /// here; the result does not depend on it.
+        /// also leave out the first two root sections.
         /// </summary>
         private void SectionFilter(object sender, FilterEventArgs e)
         {
@@ -288,7 +286,6 @@ namespace WritingHelper.Views
             {
                 e.Accepted = true;
             }
-            filterItemIndex++;
         }
 
         private void SectionItemControl_Loaded(object sender, RoutedEventArgs e)
