@@ -91,6 +91,33 @@ namespace WritingHelper.Models
         }
 
         /// <summary>
+        /// The section shown after this section's whole subtree in the given project: its next
+        /// sibling, else the next sibling of the nearest ancestor that has one, else the next
+        /// top-level section, or null at the end.
+        /// </summary>
+        public SectionModel getFollowingSection(ProjectDataModel project)
+        {
+            SectionModel current = this;
+            object parent = current.getParent(project);
+            while (parent.ToString().Contains("SectionModel"))
+            {
+                SectionModel parentSection = parent as SectionModel;
+                int index = parentSection.ChildSections.IndexOf(current);
+                if (index != parentSection.ChildSections.Count - 1)
+                {
+                    return parentSection.ChildSections[index + 1];
+                }
+                current = parentSection;
+                parent = current.getParent(project);
+            }
+            if (project.Sections.IndexOf(current) == project.Sections.Count - 1)
+            {
+                return null;
+            }
+            return project.Sections[project.Sections.IndexOf(current) + 1];
+        }
+
+        /// <summary>
         /// Depth-first list of every section below currentSection, not including currentSection
         /// itself. The instance it is called on plays no part.
         /// </summary>

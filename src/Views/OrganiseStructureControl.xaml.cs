@@ -642,7 +642,7 @@ namespace WritingHelper.Views
                                 }
                                 else
                                 {
-                                    return followingSection(parentSection2);
+                                    return parentSection2.getFollowingSection(ProjectProperty);
                                 }
                             }
                             else if (parent.ToString().Contains("ProjectDataModel"))
@@ -700,7 +700,7 @@ namespace WritingHelper.Views
                                             }
                                             else
                                             {
-                                                return followingSection(parentSection2);
+                                                return parentSection2.getFollowingSection(ProjectProperty);
                                             }
                                         }
                                         else if (grandParent.ToString().Contains("ProjectDataModel"))
@@ -747,7 +747,7 @@ namespace WritingHelper.Views
                                             }
                                             else
                                             {
-                                                return followingSection(parentSection2);
+                                                return parentSection2.getFollowingSection(ProjectProperty);
                                             }
                                         }
                                         else if (grandGrandParent.ToString().Contains("ProjectDataModel"))
@@ -843,7 +843,7 @@ namespace WritingHelper.Views
                             }
                             else
                             {
-                                return followingSection(parentSection);
+                                return parentSection.getFollowingSection(ProjectProperty);
                             }
                         }
                     }
@@ -854,33 +854,6 @@ namespace WritingHelper.Views
                 }
             }
             return null;
-        }
-
-        /// <summary>
-        /// Returns the section shown after the whole subtree of the given section: its next
-        /// sibling, else the next sibling of the nearest ancestor that has one, else the next
-        /// top-level section, or null at the end.
-        /// </summary>
-        private object followingSection(SectionModel section)
-        {
-            SectionModel current = section;
-            object parent = current.getParent(ProjectProperty);
-            while (parent.ToString().Contains("SectionModel"))
-            {
-                SectionModel parentSection = parent as SectionModel;
-                int index = parentSection.ChildSections.IndexOf(current);
-                if (index != parentSection.ChildSections.Count - 1)
-                {
-                    return parentSection.ChildSections[index + 1];
-                }
-                current = parentSection;
-                parent = current.getParent(ProjectProperty);
-            }
-            if (ProjectProperty.Sections.IndexOf(current) == ProjectProperty.Sections.Count - 1)
-            {
-                return null;
-            }
-            return ProjectProperty.Sections[ProjectProperty.Sections.IndexOf(current) + 1];
         }
 
         #region Find UI element by Name & Sender

@@ -349,7 +349,7 @@ namespace WritingHelper.Views
                         {
                             // After the last child of the parent, the next row is the one after
                             // the parent's whole subtree.
-                            return followingSection(parentSection);
+                            return parentSection.getFollowingSection(Globals.ProjectData);
                         }
                     }
                     if (parent.ToString().Contains("ProjectDataModel"))
@@ -395,7 +395,7 @@ namespace WritingHelper.Views
                             }
                             else
                             {
-                                return followingSection(parentSection);
+                                return parentSection.getFollowingSection(Globals.ProjectData);
                             }
                         }
                         if (parent2.ToString().Contains("ProjectDataModel"))
@@ -438,7 +438,7 @@ namespace WritingHelper.Views
                             }
                             else
                             {
-                                return followingSection(parentSection);
+                                return parentSection.getFollowingSection(Globals.ProjectData);
                             }
                         }
                         if (parent2.ToString().Contains("ProjectDataModel"))
@@ -502,37 +502,10 @@ namespace WritingHelper.Views
                     {
                         return parent.ChildSections[parent.ChildSections.IndexOf(section) + 1];
                     }
-                    return followingSection(parent);
+                    return parent.getFollowingSection(Globals.ProjectData);
                 }
             }
             return null;
-        }
-
-        /// <summary>
-        /// Returns the section shown after the whole subtree of the given section: its next
-        /// sibling, else the next sibling of the nearest ancestor that has one, else the next
-        /// top-level section, or null at the end.
-        /// </summary>
-        private object followingSection(SectionModel section)
-        {
-            SectionModel current = section;
-            object parent = current.getParent();
-            while (parent.ToString().Contains("SectionModel"))
-            {
-                SectionModel parentSection = parent as SectionModel;
-                int index = parentSection.ChildSections.IndexOf(current);
-                if (index != parentSection.ChildSections.Count - 1)
-                {
-                    return parentSection.ChildSections[index + 1];
-                }
-                current = parentSection;
-                parent = current.getParent();
-            }
-            if (Globals.ProjectData.Sections.IndexOf(current) == Globals.ProjectData.Sections.Count - 1)
-            {
-                return null;
-            }
-            return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf(current) + 1];
         }
         public List<SectionModel> getPathToSection(string targetID)
         {

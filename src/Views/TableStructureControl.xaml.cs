@@ -438,7 +438,7 @@ namespace WritingHelper.Views {
                         } else {
                             // Returns null when the parent is the last root section, since no row
                             // follows.
-                            return followingSection(parent as SectionModel);
+                            return (parent as SectionModel).getFollowingSection(Globals.ProjectData);
                         }
 
                     }
@@ -478,7 +478,7 @@ namespace WritingHelper.Views {
                                         return (superParent as SectionModel).ChildSections[(superParent as SectionModel).ChildSections.IndexOf(currentSection) + 1];
                                     }
 
-                                    return followingSection(superParent as SectionModel);
+                                    return (superParent as SectionModel).getFollowingSection(Globals.ProjectData);
                                 }
                                 if (superParent.ToString().Contains("ProjectDataModel")) {
                                     if (Globals.ProjectData.Sections.IndexOf(currentSection) == Globals.ProjectData.Sections.Count - 1) {
@@ -510,7 +510,7 @@ namespace WritingHelper.Views {
                                         return (superParent as SectionModel).ChildSections[(superParent as SectionModel).ChildSections.IndexOf(parentSection) + 1];
                                     }
 
-                                    return followingSection(superParent as SectionModel);
+                                    return (superParent as SectionModel).getFollowingSection(Globals.ProjectData);
                                 }
                                 if (superParent.ToString().Contains("ProjectDataModel")) {
                                     if (Globals.ProjectData.Sections.IndexOf(parentSection) == Globals.ProjectData.Sections.Count - 1) {
@@ -575,34 +575,11 @@ namespace WritingHelper.Views {
                         return parentSection.ChildSections[parentSection.ChildSections.IndexOf(currentSection) + 1];
                     }
 
-                    return followingSection(parentSection);
+                    return parentSection.getFollowingSection(Globals.ProjectData);
                 }
 
             }
             return null;
-        }
-
-        /// <summary>
-        /// Returns the section shown after the whole subtree of the given section: its next
-        /// sibling, else the next sibling of the nearest ancestor that has one, else the next
-        /// root section, or null at the end.
-        /// </summary>
-        private object followingSection(SectionModel section) {
-            SectionModel current = section;
-            object parent = current.getParent();
-            while (parent.ToString().Contains("SectionModel")) {
-                SectionModel parentSection = parent as SectionModel;
-                int index = parentSection.ChildSections.IndexOf(current);
-                if (index != parentSection.ChildSections.Count - 1) {
-                    return parentSection.ChildSections[index + 1];
-                }
-                current = parentSection;
-                parent = current.getParent();
-            }
-            if (Globals.ProjectData.Sections.IndexOf(current) == Globals.ProjectData.Sections.Count - 1) {
-                return null;
-            }
-            return Globals.ProjectData.Sections[Globals.ProjectData.Sections.IndexOf(current) + 1];
         }
 
 
