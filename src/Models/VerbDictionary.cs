@@ -125,9 +125,9 @@ namespace WritingHelper.Models
                     XmlNodeList words = doc.DocumentElement.SelectNodes("//VerbDictionary//Dictionary//Word");
                     for (int i = 0; i < model.Dictionary.Count; i++)
                     {
-                        //RelatedWords is commonly null, but requires manual loading when it isn't.
+                        //RelatedWords is commonly null (then the word has no seventh child), but requires manual loading when it isn't.
                         XmlNode node6 = words.Item(i).ChildNodes.Item(6);
-                        if (node6.ChildNodes != null)
+                        if (node6?.ChildNodes != null)
                             foreach (XmlNode node in node6.ChildNodes)
                             {
                                 // The serializer may already have read the same items, so each

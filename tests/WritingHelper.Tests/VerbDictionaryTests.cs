@@ -33,6 +33,24 @@ namespace WritingHelper.Tests
         }
 
         [Fact]
+        public void SavedWordWithoutRelatedWordsLoadsAgain()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "wh-verbs-" + Guid.NewGuid().ToString("N") + ".xml");
+            VerbDictionary saved = new VerbDictionary { dictionaryFileLocation = path };
+            saved.Dictionary.Add(new Word { WordText = "Assess" });
+            saved.Dictionary.Add(new Word("Compare", "", "", "", DateTime.Now, "", new System.Collections.ObjectModel.ObservableCollection<string> { "Contrast" }));
+            Assert.True(saved.SaveDictionary());
+
+            VerbDictionary loaded = new VerbDictionary { dictionaryFileLocation = path };
+            bool ok = loaded.LoadDictionary();
+            File.Delete(path);
+
+            Assert.True(ok);
+            Assert.Equal(new[] { "Assess", "Compare" }, loaded.Dictionary.Select(w => w.WordText));
+            Assert.Equal(new[] { "Contrast" }, loaded.Dictionary[1].RelatedWords);
+        }
+
+        [Fact]
         public void TitleWordsAreMatchedToVerbsWithoutCaseOrPunctuation()
         {
             Globals.VerbDictionary = Shipped();
