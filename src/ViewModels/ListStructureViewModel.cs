@@ -26,9 +26,7 @@ namespace WritingHelper.ViewModels
         public ListStructureViewModel()
         {
             projectData = Globals.ProjectData;
-            // Writes through to the shared project, so every time this view model is built it
-            // replaces the project's identifier with this value.
-            UserSpecifiedGuid = new Guid();
+            userSpecifiedGuid = new Guid();
 
         }
 

@@ -73,6 +73,18 @@ namespace WritingHelper.Tests
         }
 
         [Fact]
+        public void ListViewModelKeepsTheProjectsIdentifier()
+        {
+            Root();
+            System.Guid id = System.Guid.NewGuid();
+            Globals.ProjectData.UserSpecifiedGuid = id;
+
+            new WritingHelper.ViewModels.ListStructureViewModel();
+
+            Assert.Equal(id, Globals.ProjectData.UserSpecifiedGuid);
+        }
+
+        [Fact]
         public void CopiedSnippetStaysInItsTaskWithItsOwnHighlight()
         {
             SectionModel root = Root();
