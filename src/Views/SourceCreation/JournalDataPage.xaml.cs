@@ -57,9 +57,8 @@ namespace WritingHelper.Views.SourceCreation
             SourceObject.Publisher = PublisherTextBox.Text;
             SourceObject.PublishDate = PublishDateTextBox.SelectedDate;
             SourceObject.WebsiteUrl = UrlTextBox.Text;
-            // .Value throws InvalidOperationException when no access date is picked, while the
-            // publish date may stay null.
-            SourceObject.AccessDate = AccessDateBox.SelectedDate.Value;
+            // The publish date may stay null; with no access date picked the source keeps its own.
+            SourceObject.AccessDate = AccessDateBox.SelectedDate ?? SourceObject.AccessDate;
             // Set before Close so Window_Closing does not replace this source with a placeholder.
             SourceCreation.sourceCreated = true;
             SourceCreation.Close();
